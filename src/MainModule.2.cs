@@ -7,52 +7,8 @@ using System.Drawing;
 
 namespace QrDisplay
 {
-    public class MainModule
+    public partial class MainModule
     {
-
-        public string texttomp3api;
-
-        public bool savewav;
-        public bool savemp3;
-        public bool usemp3api;
-
-        public int r;
-        public int g;
-        public int imagesize;
-        public int b;
-
-
-
-        public bool portrait;
-
-        public string[] chunk;
-
-        public string callconsoletype;
-
-        public string[] imageExtensions;
-
-        public string[] adArray;
-
-        public string wifijpgApi;
-        public string wifijpgApi1;
-
-
-        public bool playaudio;
-
-        public string qrreadisamount;
-
-        public int chunkSize;
-
-        public int delayinmillisecond;
-
-        public int usbdisplaysenddelaytimeafterconnect;
-
-        public int minwidthignoressimage;
-
-        public int minheightignoressimage;
-
-        public int serialType;
-        public int serialThirdType;
 
       
 

@@ -9,10 +9,8 @@ using System.Net.Sockets;
 using Newtonsoft.Json;
 using System.Speech.Synthesis;
 using System.Media;
-using System.Speech.Recognition;
 using System.Data.SQLite;
 using RestSharp;
-using AxactivelockLib;
 
 
 namespace QrDisplay

@@ -17,7 +17,6 @@ using System.Speech.Synthesis;
 using System.Speech.AudioFormat;
 using QrDisplay.Properties;
 using RestSharp;
-using System.Speech.Recognition;
 using System.Web;
 using RJCP.IO.Ports;
 using MQTTnet;
@@ -31,7 +30,7 @@ namespace QrDisplay
     /// is missing. The Get* methods return "Unknown" instead of failing when the machine cannot be
     /// identified.
     /// </summary>
-    public class MainModule
+    public partial class MainModule
     {
         public string atwelcome;
         public string atpending;
@@ -128,7 +127,7 @@ namespace QrDisplay
         public string successstringseperator;
         public string successstring;
 
-        public string displayType;
+        public string displayType = "";
 
         public string wifijpgApi;
         public string wifijpgApi1;
@@ -155,6 +154,17 @@ namespace QrDisplay
         public int serialThirdType;
 
         public string findAndSelectVpaInSS;
+
+        // Seconds before the welcome screen comes back after a screen: the advertisementtime.txt
+        // value that gates that return.
+        public int defaultScreenMSg { get { return autosetwelcometime1; } }
+        public bool welcomescreen;
+        public string systemid;
+        // Headers written before an advert picture on the ttl_new and ttl_auto_restart displays.
+        public string ttlhead3 = "";
+        public string ttlhead4 = "";
+        public string qrscantime;
+        public string PostRequestBody;
 
         public string onSuccess;
         public string aftergenerateqr;
@@ -205,6 +215,8 @@ namespace QrDisplay
 
         public MQTTnet.MqttFactory mqttFactory;
         public IManagedMqttClient client;
+        // The socket of a prt410 display, which the advert thread sends to.
+        public Socket printerclient;
 
         public string txidTagCall;
         public string susTagCall;

@@ -5,6 +5,8 @@ using System.Windows.Forms;
 using Newtonsoft.Json;
 using QrDisplay.Class;
 using RedCorona.Net;
+using HttpRequest = RedCorona.Net.HttpRequest;
+using HttpResponse = RedCorona.Net.HttpResponse;
 using System.IO;
 using System.Web;
 using System.Linq;

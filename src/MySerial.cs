@@ -17,6 +17,29 @@ namespace QrDisplay
     {
         public static RJCP.IO.Ports.SerialPortStream comSerial;
 
+        public static void write(string text)
+        {
+            comSerial.Write(text);
+        }
+
+        /// <summary>Writes the text as one line; gives back what was written, or "" when it failed.</summary>
+        public static async System.Threading.Tasks.Task<string> WriteData1(string text, bool showmsg)
+        {
+            try
+            {
+                await System.Threading.Tasks.Task.Run(() => comSerial.WriteLine(text));
+                return text;
+            }
+            catch (Exception e)
+            {
+                if (showmsg)
+                {
+                    MessageBox.Show(e.Message);
+                }
+                return "";
+            }
+        }
+
         public static string portName = "";
         public static int baudRate;
         public static int parity;

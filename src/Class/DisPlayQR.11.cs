@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using QrDisplay;
 using QrDisplay.Forms;
 using QrDisplayFree.Forms;
-using RandomCharacterWC;
 using RestSharp;
 using System;
 using System.Drawing;
@@ -32,7 +31,7 @@ namespace QrDisplay.Class
 		/// time. Every step swallows its own exceptions, so a failing device never stops the later
 		/// steps from running.
 		/// </summary>
-		public async void displayAupU()
+		public async void displayAupU(String amount, String orderid, String invoiceid, String mnoid, String qrcode_id, String bankrrn, bool showMsg, string msg, bool rawmsg)
 		{
 			// 音频处理
 			lock (Global.f.lockscreen)

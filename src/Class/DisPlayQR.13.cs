@@ -1,4 +1,3 @@
-using AxACTIVELOCKLib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;

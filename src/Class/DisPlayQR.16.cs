@@ -973,7 +973,7 @@ namespace QrDisplay.Class
 						}
 						string text14 = "";
 						string text15 = Transaction.resource_folder + "\\nqr_landscape";
-						string imageExtensions = Global.f.imageExtensions;
+						string imageExtensions = string.Join(",", Global.f.imageExtensions);
 						// The file filter keeps files whose names end with one of the
 						// comma-separated entries in imageExtensions, compared case-insensitively.
 						// An empty list matches no files, so nqr.jpg is used instead.
@@ -1210,7 +1210,7 @@ namespace QrDisplay.Class
 						}
 						string text12 = "";
 						string text13 = Transaction.resource_folder + "\\nqr_portrait";
-						string imageExtensions = Global.f.imageExtensions;
+						string imageExtensions = string.Join(",", Global.f.imageExtensions);
 						string[] collection2 = Directory.GetFiles(text13, "*").Where(delegate(string file)
 						{
 							if (imageExtensions.Trim() != "")
@@ -1440,7 +1440,7 @@ namespace QrDisplay.Class
 							}
 							string text16 = "";
 							string text17 = Transaction.resource_folder + "\\nqr_landscape";
-							string imageExtensions = Global.f.imageExtensions;
+							string imageExtensions = string.Join(",", Global.f.imageExtensions);
 							string[] collection4 = Directory.GetFiles(text17, "*").Where(delegate(string file)
 							{
 								if (imageExtensions.Trim() != "")
@@ -1613,7 +1613,7 @@ namespace QrDisplay.Class
 							}
 							string text18 = "";
 							string text19 = Transaction.resource_folder + "\\nqr_portrait";
-							string imageExtensions = Global.f.imageExtensions;
+							string imageExtensions = string.Join(",", Global.f.imageExtensions);
 							string[] collection5 = Directory.GetFiles(text19, "*").Where(delegate(string file)
 							{
 								if (imageExtensions.Trim() != "")

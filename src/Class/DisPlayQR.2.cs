@@ -1101,14 +1101,14 @@ namespace QrDisplay.Class
                                                             var outBytes1 = tmp1.ToArray();
                                                             // Send returns once the bytes have been handed to
                                                             // the socket, not when the peer has read them.
-                                                            Global.f.client.Send(outBytes1);
+                                                            Global.f.printerclient.Send(outBytes1);
 
                                                             var buffer = new byte[4096];
                                                             // Receive blocks until the peer answers or the
                                                             // socket's ReceiveTimeout runs out, which paces this
                                                             // branch to one image per reply. The reply goes into
                                                             // a 4096-byte buffer and its content is not checked.
-                                                            int received1 = Global.f.client.Receive(buffer, SocketFlags.None);
+                                                            int received1 = Global.f.printerclient.Receive(buffer, SocketFlags.None);
                                                         }
                                                         else
                                                         {
@@ -1131,12 +1131,12 @@ namespace QrDisplay.Class
                                                                 tmp1.AddRange(buffer_largeImage[g]);
                                                             }
                                                             var outBytes1 = tmp1.ToArray().Concat(imageBytes);
-                                                            Global.f.client.Send(outBytes1.ToArray());
+                                                            Global.f.printerclient.Send(outBytes1.ToArray());
 
                                                             // Same blocking read as the budgeted path: one reply
                                                             // per image before the loop moves on.
                                                             var buffer = new byte[4096];
-                                                            int received1 = Global.f.client.Receive(buffer, SocketFlags.None);
+                                                            int received1 = Global.f.printerclient.Receive(buffer, SocketFlags.None);
                                                         }
                                                         try
                                                         {

@@ -1,5 +1,3 @@
-using Https.Listener.Library;
-using Https.Listener.Library.Helpers;
 using QrDisplayFree.Forms;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;

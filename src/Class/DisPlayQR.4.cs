@@ -10,7 +10,7 @@ using ZXing;
 
 namespace QrDisplay.Class
 {
-    public class DisPlayQR
+    public partial class DisPlayQR
     {
         public static async Task<string> ProcessUploadQROfflineKsher(string amount, string orderid, string invoiceid, string mnoid, string qrcode_id, string qrString, bool showMsg)
         {

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using QrDisplay.Class;
-using Http_Listener;
 using System.Data;
 using ZXing.QrCode.Internal;
 using ZXing;
@@ -16,7 +15,6 @@ using Newtonsoft.Json;
 using System.Runtime;
 using NAudio.Wave;
 using NAudio.Lame;
-using NAudio.Mixer;
 using System.Management;
 using static QrDisplay.Global;
 

@@ -13,7 +13,7 @@ namespace QrDisplay.Class
     /// an animated QR, or the waiting picture. Every branch ends by setting pictureBox1 and writing
     /// the encoded size to label35.
     /// </summary>
-    public class DisPlayQR
+    public partial class DisPlayQR
     {
         /// <summary>
         /// Picks the source in this order: an existing file at txt_filepath, then the animated

@@ -84,7 +84,7 @@ namespace QrDisplay.Class
         {
             // EUSBN1 uses the MySerialCore port, and every other serial type uses MySerial. The
             // two branches are otherwise identical.
-            if (Global.f.serialType != (int)SerialType.EUSBN1)
+            if (Global.f.serialType != (int)QrDisplay.EnumType.SerialType.SerialPortStream)
             {
                 // Opening happens only when the port is closed, so repeated calls are harmless.
                 if (MySerial.comSerial.IsOpen == false)
@@ -154,7 +154,7 @@ namespace QrDisplay.Class
                     return true;
                 }
 
-                if (Global.f.serialType != (int)SerialType.EUSBN1)
+                if (Global.f.serialType != (int)QrDisplay.EnumType.SerialType.SerialPortStream)
                 {
                     // When showMsg is false a null name does not return here. The Trim below then
                     // throws, and the catch logs it and returns false.
@@ -809,6 +809,75 @@ namespace QrDisplay.Class
         public async Task WelcomeString(bool showMsg, String from)
         {
             await Task.Run(() => welcomeString(showMsg, from));
+        }
+
+        // The display types whose payment QR DisPlayQRCode (.7) draws and sends; DisplayQRAsync
+        // (.5) serves the rest.
+        private static readonly string[] qrCodeTypes = { "console", "rasi240x320", "hqrdpg-portraitrgb16dclk", "portraitrgb16dclk", "portraitrgb16dclk7inch", "portraitrgb16dclkday7inch", "rgb", "rgb16d", "rgbclk", "tamboola", "textendmqtt" };
+        // The display types whose success screen ssss (.10) serves; ProcessAndDisplayQRCode (.9)
+        // serves the rest.
+        private static readonly string[] successTypes = { "android", "android2", "mqttsoundbox", "pos2", "pp2", "serialtext", "sys", "sysandroid", "syspp", "syspp2", "sysusingconsole56", "wifiandroid", "wifiesp32" };
+
+        private static bool DisplayTypeIn(string[] types)
+        {
+            return Array.IndexOf(types, Global.f.displayType.Trim().ToLower()) >= 0;
+        }
+
+        private String GenerateTransaction(String amount, String orderid, String invoiceid, String mnoid, String qrcode_id, bool showMsg, String qrString, String vpa, String vpn, String from = "")
+        {
+            if (DisplayTypeIn(qrCodeTypes))
+            {
+                return DisPlayQRCode(from, orderid, invoiceid, mnoid, "", qrString, amount, qrcode_id, "", "", "", "", "", "", "", "", vpa, showMsg).GetAwaiter().GetResult();
+            }
+            return DisplayQRAsync(orderid, invoiceid, mnoid, qrcode_id, amount, new StringBuilder(qrString), vpa, showMsg).GetAwaiter().GetResult();
+        }
+
+        private void showSuccess(String amount, String orderid, String invoiceid, String mnoid, String qrcode_id, String bankrrn, bool showMsg, String from = "")
+        {
+            if (DisplayTypeIn(successTypes))
+            {
+                ssss(orderid, invoiceid, mnoid, qrcode_id, amount, bankrrn, showMsg, from).GetAwaiter().GetResult();
+                return;
+            }
+            ProcessAndDisplayQRCode(orderid, invoiceid, mnoid, qrcode_id, amount, bankrrn, showMsg).GetAwaiter().GetResult();
+        }
+
+        private void showSuccess1(String amount, String orderid, String invoiceid, String mnoid, String qrcode_id, String bankrrn, bool showMsg, string msg, bool rawmsg)
+        {
+            displayAupU(amount, orderid, invoiceid, mnoid, qrcode_id, bankrrn, showMsg, msg, rawmsg);
+        }
+
+        private void showFail(String amount, String orderid, String invoiceid, String mnoid, String qrcode_id, String bankrrn, bool showMsg)
+        {
+            Display(orderid, mnoid, invoiceid, qrcode_id, amount, bankrrn, showMsg).GetAwaiter().GetResult();
+        }
+
+        private void showPending(String amount, String orderid, String invoiceid, String mnoid, String qrcode_id, String bankrrn, bool showMsg)
+        {
+            lockqrProcess(orderid, invoiceid, mnoid, qrcode_id, amount, bankrrn, showMsg).GetAwaiter().GetResult();
+        }
+
+        private void welcomeString(bool showMsg, bool setMode, bool isPortrait)
+        {
+            DisPlayQRImage(showMsg, setMode, isPortrait);
+        }
+
+        private void welcomeString(bool showMsg, String from)
+        {
+            DisPlayAdvertisementImage(from, showMsg).GetAwaiter().GetResult();
+        }
+
+        /// <summary>The welcome screen that Global.f.welcomescreen picks: the picture one (.15) or the text one (.16).</summary>
+        public async Task WelcomeString1(bool welcomescreen, bool showMsg, String from)
+        {
+            if (welcomescreen)
+            {
+                await WelcomeString(showMsg, false, Global.f.portrait);
+            }
+            else
+            {
+                await WelcomeString(showMsg, from);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -11,6 +11,15 @@ namespace QrDisplay.Class
     {
         public static SerialPort comSerial;
 
+        // Prefixes of the headers of a picture and of an MP3 sent to a TP310 display.
+        public const string PreImageDataTrimForTP310 = "IMG";
+        public const string PreAudioDataTrimForTP310 = "MP3";
+
+        public static void write(string text)
+        {
+            comSerial.Write(text);
+        }
+
         public static string portName = "";
         public static int baudRate;
         public static int parity;

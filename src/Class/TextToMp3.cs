@@ -6,7 +6,6 @@ using System.Net;
 using System.Speech;
 using System.Speech.Synthesis;
 using System.Windows.Forms;
-using AxActiveLock1884Lib;
 using NAudio.Lame;
 using NAudio.MediaFoundation;
 using NAudio.Utils;

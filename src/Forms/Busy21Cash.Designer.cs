@@ -13,7 +13,7 @@ namespace QrDisplay.Forms
     using System.Windows.Forms;
     using QrDisplay;
     using QrDisplay.Class;
-    using Database = QrDisplay.Class.Database;
+    using Database = QrDisplay.Database;
 
     public class Busy21Cash : Form
     {

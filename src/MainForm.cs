@@ -1,0 +1,127 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.IO;
+using System.Windows.Forms;
+using System.Threading;
+using QrDisplay.Class;
+using QrDisplay.Forms;
+using RedCorona.Net;
+
+namespace QrDisplay
+{
+    /// <summary>
+    /// The main window (Global.mainform): a preview of what the customer display shows, the
+    /// last amount and order, the state of the HTTP API and of the cloud feed. It starts the
+    /// display port, the HTTP API, the cloud feed and the welcome and advert timers.
+    /// </summary>
+    public class MainForm : Form
+    {
+        public PictureBox pictureBox1;
+        public Label label35;
+        public Label label2;
+        public Label label_amount;
+        public Label label_orderid;
+        public Label labelCloud;
+        public HttpServer httpServer;
+
+        // Size and quality of the square preview drawn by PrintImageAsync.
+        public int picDisSize = 300;
+        public InterpolationMode interpolationMode = InterpolationMode.HighQualityBicubic;
+        public SmoothingMode smoothingMode = SmoothingMode.HighQuality;
+        public PixelOffsetMode pixelOffsetMode = PixelOffsetMode.HighQuality;
+        public CompositingQuality compositingQuality = CompositingQuality.HighQuality;
+
+        public MainForm()
+        {
+            Text = "QrDisplay";
+            ClientSize = new Size(520, 560);
+            pictureBox1 = new PictureBox { Location = new Point(10, 30), Size = new Size(500, 380), SizeMode = PictureBoxSizeMode.Zoom, BorderStyle = BorderStyle.FixedSingle };
+            label35 = new Label { Location = new Point(10, 415), Size = new Size(500, 20) };
+            label_amount = new Label { Location = new Point(10, 440), Size = new Size(240, 20) };
+            label_orderid = new Label { Location = new Point(260, 440), Size = new Size(250, 20) };
+            label2 = new Label { Location = new Point(10, 465), Size = new Size(500, 20), Text = "API: http://127.0.0.1:8081/" };
+            labelCloud = new Label { Location = new Point(10, 490), Size = new Size(500, 20) };
+            Controls.AddRange(new Control[] { pictureBox1, label35, label_amount, label_orderid, label2, labelCloud });
+            var windows = new ToolStripMenuItem("Windows");
+            windows.DropDownItems.Add("Busy21Cash POS plugin", null, (o, a) => { Global.busy21Cash = new Busy21Cash(); Global.busy21Cash.Show(); });
+            windows.DropDownItems.Add("Grammar", null, (o, a) => new GrammarSetting().Show());
+            windows.DropDownItems.Add("Volume", null, (o, a) => new VolumeControl().Show());
+            windows.DropDownItems.Add("Machine code", null, (o, a) => new GetSerial().Show());
+            windows.DropDownItems.Add("Cloud settings", null, (o, a) => new CloudSetting().ShowDialog());
+            windows.DropDownItems.Add("VPA settings", null, (o, a) => new VPASettings().ShowDialog());
+            var menu = new MenuStrip();
+            menu.Items.Add(windows);
+            MainMenuStrip = menu;
+            Controls.Add(menu);
+            Load += MainForm_Load;
+        }
+
+        private void MainForm_Load(object sender, EventArgs e)
+        {
+            OpenDisplayPort();
+            try
+            {
+                httpServer = new HttpServer(new Server(8081));
+                httpServer.Handlers.Add(new MyHandler(label2, pictureBox1));
+            }
+            catch (Exception ex)
+            {
+                label2.Text = "API: " + ex.Message;
+            }
+            CheckCloudStatus();
+            BeginInvoke(new MethodInvoker(async () => await new CloudService().StartAsync()));
+            // The welcome screen comes up at start when welcometimer.txt and onwelcome.txt ask
+            // for it; the adverts cycle while advertisementqr.txt gives them a time.
+            if (Global.f.autosetwelcometime > 0 && Global.f.onWelcome1.Trim().ToLower() == "yes")
+            {
+                DisPlayQR.start = new ParameterizedThreadStart(new DisPlayQR().autodisplaywelcome);
+                DisPlayQR.showWelcomeScreen = new Thread(DisPlayQR.start);
+                DisPlayQR.showWelcomeScreen.Start("qr");
+            }
+            if (Global.f.advertisementTime > 0)
+            {
+                new DisPlayQR().startAd();
+            }
+        }
+
+        /// <summary>
+        /// Opens the display's serial port named in displayport.txt (line 1: port, line 2: baud
+        /// rate) on the port class that serialType selects.
+        /// </summary>
+        private void OpenDisplayPort()
+        {
+            try
+            {
+                string[] lines = File.ReadAllLines(Application.StartupPath + "\\displayport.txt");
+                MySerial.portName = MySerialCore.portName = lines[0].Trim();
+                MySerial.baudRate = MySerialCore.baudRate = Convert.ToInt32(lines[1]);
+            }
+            catch
+            {
+                return;
+            }
+            var display = new DisPlayQR();
+            if (display.checkPort(false))
+            {
+                display.Open(false);
+            }
+        }
+
+        /// <summary>
+        /// Shows whether the cloud feed's MQTT client is connected. Called from the client's
+        /// threads, so it moves to the window's thread first.
+        /// </summary>
+        public void CheckCloudStatus()
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new MethodInvoker(CheckCloudStatus));
+                return;
+            }
+            bool connected = Global.f.client != null && Global.f.client.IsConnected;
+            labelCloud.Text = "Cloud: " + (connected ? "connected" : "disconnected");
+            labelCloud.ForeColor = connected ? Color.Green : Color.Red;
+        }
+    }
+}
