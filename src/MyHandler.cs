@@ -1313,7 +1313,7 @@ namespace QrDisplay
                         {
                             QrDisplay.Database.UpdateLast("Amount");
                         }
-                        var task = SomeMethodAsyncFail(strAmount, strOrderId, strBankRrn, false);
+                        var task = new QrDisplay.Class.DisPlayQR().ShowPending(strAmount, strOrderId, strOrderId, strOrderId, strOrderId, strBankRrn, false);
                         task.Wait();
                         try
                         {

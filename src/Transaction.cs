@@ -29,10 +29,16 @@ namespace QrDisplay
         public static string system_name = "Male";
 
         // The QR API (/getinvoiceid): read from the config row.
-        public static string posId = "";
-        public static string merchantid = "";
-        public static string accesstoken = "";
-        public static string qrcodeurl = "";
+        public static string posId { get { return ConfigValue("posid"); } }
+        public static string merchantid { get { return ConfigValue("merchantid"); } }
+        public static string accesstoken { get { return ConfigValue("accesstoken"); } }
+        public static string qrcodeurl { get { return ConfigValue("qrcodeurl"); } }
+
+        private static string ConfigValue(string column)
+        {
+            System.Data.DataTable config = Database.Select("config");
+            return config != null && config.Rows.Count > 0 ? config.Rows[0][column].ToString() : "";
+        }
 
         public static string androidNotFoundMsg = "The Android display did not answer.";
 

@@ -79,10 +79,37 @@ namespace QrDisplay.Tests
             return File.ReadAllText(Path.Combine(Dir, name));
         }
 
+        /// <summary>Environment variables the program is started with, besides the tests' own.</summary>
+        public readonly Dictionary<string, string> Env = new Dictionary<string, string>();
+
+        /// <summary>Runs SQL on the program's QrDisplay.db (made from its schema.sql first), values as @p0, @p1, ...</summary>
+        public void Sql(string sql, params object[] values)
+        {
+            using (var connection = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(Dir, "QrDisplay.db")))
+            {
+                connection.Open();
+                foreach (string text in new[] { File.ReadAllText(Path.Combine(Dir, "schema.sql")), sql })
+                {
+                    using (var command = new System.Data.SQLite.SQLiteCommand(text, connection))
+                    {
+                        for (int i = 0; text == sql && i < values.Length; i++)
+                        {
+                            System.Data.SQLite.SQLiteParameterExtensions.AddWithValue(command.Parameters, "@p" + i, values[i]);
+                        }
+                        command.ExecuteNonQuery();
+                    }
+                }
+            }
+        }
+
         public RunningApp Start()
         {
             var start = new ProcessStartInfo("mono", "QrDisplay.exe") { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            foreach (var variable in Env)
+            {
+                start.EnvironmentVariables[variable.Key] = variable.Value;
+            }
             process = Process.Start(start);
             process.OutputDataReceived += (o, e) => { lock (Output) { Output.AppendLine(e.Data); } };
             process.ErrorDataReceived += (o, e) => { lock (Output) { Output.AppendLine(e.Data); } };
