@@ -42,11 +42,11 @@ namespace QrDisplay
         public string rounduptype;
         public string voicelang;
         public int mp3size;
-        public string successVoice;
-        public string failVoice;
-        public string pendingVoice;
-        public string welcomeVoice;
-        public string qrVoice;
+        public string successVoice => atsuccess;
+        public string failVoice => atfail;
+        public string pendingVoice => atpending;
+        public string welcomeVoice => atwelcome;
+        public string qrVoice => atqr;
         public bool texttomp3;
         public int samplesPerSecond;
         public string bitsPerSample;
@@ -572,6 +572,7 @@ namespace QrDisplay
             {
                 voicelang = "Male";
             }
+            Enum.TryParse(voicelang.Trim(), true, out genderMp3);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -814,8 +815,7 @@ namespace QrDisplay
                 }
                 else
                 {
-                    // On this branch the file is only created, and no field is assigned from these
-                    // lines during this call.
+                    // The file is created with the defaults and then read back like an edited one.
                     string[] lines = { "# samples per second 16000"
                     ,"# bits per sample Sixteen"
                     ,"# channel Mono"
@@ -828,6 +828,7 @@ namespace QrDisplay
                     ,"# resamplerquality 60"
                     ,"# lamepreset standard"};
                     System.IO.File.WriteAllLines(Application.StartupPath + @"\mp3config.txt", lines);
+                    ReadMp3Config();
                 }
             }
             catch

@@ -22,7 +22,8 @@ namespace QrDisplay
         public static bool allowVoiceWelcome = true;
         public static bool allowVoiceWhenGrammatnotmatch = true;
 
-        // The placeholder of the amount in a spoken text, and the voice names passed to TextToMp3.
+        // The placeholder of the amount in a spoken text, and the labels the fail, pending and QR
+        // screens pass to TextToMp3 as its type (it names the saved copies in savedmp3 by them).
         public static string pattam = "#Amount#";
         public static string voice = "Male";
         public static string langMp3 = "Male";

@@ -260,16 +260,16 @@ namespace QrDisplay.Class
                 Global.f.hardDiskSerialNumber = System.Text.RegularExpressions.Regex.Replace(Global.f.GetHardDiskSerialNumber(), "[^a-zA-Z0-9]", "");
             }
 
-            // The client id is the MAC address followed by the disk serial, each reduced to
-            // letters and digits. It is set before the text is substituted, so a placeholder the
-            // URL already carries stays in place.
-            url = AddOrUpdateQueryParam(url, "clientId", Global.f.macAddress + Global.f.hardDiskSerialNumber);
-
             // The three-character pattern is tried before the single one so a longer placeholder
             // is not partly consumed by the shorter match. Both are case-insensitive and insert
             // the text percent-escaped, so spaces and reserved characters survive in the query.
             url = System.Text.RegularExpressions.Regex.Replace(url, "{d{3}}", Uri.EscapeDataString(text), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             url = System.Text.RegularExpressions.Regex.Replace(url, "{d}", Uri.EscapeDataString(text), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
+            // The client id is the MAC address followed by the disk serial, each reduced to
+            // letters and digits. It is added after the text is substituted, because adding it
+            // re-encodes the query and would turn a placeholder into %7bd%7d.
+            url = AddOrUpdateQueryParam(url, "clientId", Global.f.macAddress + Global.f.hardDiskSerialNumber);
 
             try
             {
