@@ -162,11 +162,12 @@ namespace QrDisplay.Tests
         }
     }
 
-    /// <summary>An HTTP listener on loopback that records each request and answers with Reply.</summary>
+    /// <summary>An HTTP listener on loopback that records each request and answers with Reply (or ReplyBytes when set).</summary>
     public sealed class Listener : IDisposable
     {
         public readonly int Port = Wait.FreePort();
         public string Reply = "{}";
+        public byte[] ReplyBytes;
         public readonly List<(string Url, byte[] Body)> Requests = new List<(string, byte[])>();
         private readonly HttpListener listener = new HttpListener();
 
@@ -184,7 +185,7 @@ namespace QrDisplay.Tests
                         var body = new MemoryStream();
                         context.Request.InputStream.CopyTo(body);
                         lock (Requests) { Requests.Add((context.Request.Url.ToString(), body.ToArray())); }
-                        byte[] reply = System.Text.Encoding.UTF8.GetBytes(Reply);
+                        byte[] reply = ReplyBytes ?? System.Text.Encoding.UTF8.GetBytes(Reply);
                         context.Response.OutputStream.Write(reply, 0, reply.Length);
                         context.Response.Close();
                     }
