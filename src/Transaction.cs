@@ -11,8 +11,9 @@ namespace QrDisplay
     /// </summary>
     public class Transaction
     {
-        // Folder of the screens' backgrounds and logos, ending in a separator.
-        public static string resource_folder = Application.StartupPath + "\\Resources\\";
+        // Folder of the screens' backgrounds and logos, ending in a separator. It is built with
+        // the platform's separator, as GDI+ (Image.FromFile) takes the path as it is.
+        public static string resource_folder = System.IO.Path.Combine(Application.StartupPath, "Resources") + System.IO.Path.DirectorySeparatorChar;
         public static Font font = new Font(FontFamily.GenericSansSerif, 36.0f, FontStyle.Bold, GraphicsUnit.Pixel);
 
         public static bool allowVoice = true;
