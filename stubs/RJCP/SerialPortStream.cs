@@ -1,8 +1,12 @@
-// Stand-in for RJCP.IO.Ports (SerialPortStream), written for this project: the members the
-// program calls, handed on to System.IO.Ports.SerialPort. Mono's SerialPort raises no
-// DataReceived event, so a reader thread raises it while the port is open.
+// Stand-in for RJCP.IO.Ports (SerialPortStream), written for this project with the members the
+// program calls. Like RJCP on Linux it works on the tty itself rather than through
+// System.IO.Ports: stty sets the line (speed, 8 data bits, raw), a FileStream reads and writes
+// it, and a reader thread raises DataReceived when bytes arrive.
 using System;
-using System.IO.Ports;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
 using System.Threading;
 
 namespace RJCP.IO.Ports
@@ -17,56 +21,132 @@ namespace RJCP.IO.Ports
 
     public class SerialPortStream : IDisposable
     {
-        private readonly SerialPort port;
-        private Thread reader;
+        private readonly string port;
+        private readonly int baud;
+        private readonly int dataBits;
+        private readonly Parity parity;
+        private readonly StopBits stopBits;
+        private readonly List<byte> received = new List<byte>();
+        private FileStream stream;
 
         public event EventHandler<SerialDataReceivedEventArgs> DataReceived;
 
         public SerialPortStream(string port, int baud, int data, Parity parity, StopBits stopbits)
         {
-            this.port = new SerialPort(port, baud, (System.IO.Ports.Parity)parity, data, stopbits == StopBits.One ? System.IO.Ports.StopBits.One : stopbits == StopBits.Two ? System.IO.Ports.StopBits.Two : System.IO.Ports.StopBits.OnePointFive);
+            this.port = port;
+            this.baud = baud;
+            dataBits = data;
+            this.parity = parity;
+            stopBits = stopbits;
         }
 
-        public bool RtsEnable { get { return port.RtsEnable; } set { port.RtsEnable = value; } }
-        public bool DtrEnable { get { return port.DtrEnable; } set { port.DtrEnable = value; } }
-        public int ReadBufferSize { get { return port.ReadBufferSize; } set { port.ReadBufferSize = value; } }
-        public int WriteBufferSize { get { return port.WriteBufferSize; } set { port.WriteBufferSize = value; } }
-        public int ReadTimeout { get { return port.ReadTimeout; } set { port.ReadTimeout = value; } }
-        public int WriteTimeout { get { return port.WriteTimeout; } set { port.WriteTimeout = value; } }
-        public bool IsOpen { get { return port.IsOpen; } }
+        public bool RtsEnable { get; set; }
+        public bool DtrEnable { get; set; }
+        public int ReadBufferSize { get; set; }
+        public int WriteBufferSize { get; set; }
+        public int ReadTimeout { get; set; } = -1;
+        public int WriteTimeout { get; set; } = -1;
+        public bool IsOpen { get { return stream != null; } }
 
         public void Open()
         {
-            port.Open();
-            reader = new Thread(RaiseDataReceived) { IsBackground = true };
-            reader.Start();
+            string line = baud + " cs" + dataBits + " raw -echo " + (parity == Parity.None ? "-parenb" : parity == Parity.Odd ? "parenb parodd" : "parenb -parodd") + (stopBits == StopBits.One ? " -cstopb" : " cstopb");
+            using (var stty = Process.Start(new ProcessStartInfo("stty", "-F " + port + " " + line) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                string error = stty.StandardError.ReadToEnd();
+                stty.WaitForExit();
+                if (stty.ExitCode != 0)
+                {
+                    throw new IOException(port + ": " + error.Trim());
+                }
+            }
+            stream = new FileStream(port, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+            FileStream opened = stream;
+            new Thread(() => Receive(opened)) { IsBackground = true }.Start();
         }
 
-        private void RaiseDataReceived()
+        private void Receive(FileStream from)
         {
-            while (port.IsOpen)
+            var buffer = new byte[4096];
+            try
             {
-                try
+                int count;
+                while ((count = from.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    if (port.BytesToRead > 0 && DataReceived != null)
+                    lock (received)
                     {
-                        DataReceived(this, new SerialDataReceivedEventArgs());
+                        for (int i = 0; i < count; i++) received.Add(buffer[i]);
+                        Monitor.PulseAll(received);
                     }
+                    DataReceived?.Invoke(this, new SerialDataReceivedEventArgs());
                 }
-                catch
-                {
-                }
-                Thread.Sleep(20);
+            }
+            catch
+            {
             }
         }
 
-        public string ReadExisting() { return port.ReadExisting(); }
-        public string ReadLine() { return port.ReadLine(); }
-        public void Write(byte[] buffer, int offset, int count) { port.Write(buffer, offset, count); }
-        public void Write(string text) { port.Write(text); }
-        public void WriteLine(string text) { port.WriteLine(text); }
-        public void WriteByte(byte value) { port.Write(new[] { value }, 0, 1); }
-        public void Close() { port.Close(); }
-        public void Dispose() { port.Dispose(); }
+        public string ReadExisting()
+        {
+            lock (received)
+            {
+                string text = Encoding.ASCII.GetString(received.ToArray());
+                received.Clear();
+                return text;
+            }
+        }
+
+        public string ReadLine()
+        {
+            lock (received)
+            {
+                var clock = Stopwatch.StartNew();
+                int end;
+                while ((end = received.IndexOf((byte)'\n')) < 0)
+                {
+                    int left = ReadTimeout < 0 ? Timeout.Infinite : ReadTimeout - (int)clock.ElapsedMilliseconds;
+                    if (left != Timeout.Infinite && left <= 0 || !Monitor.Wait(received, left))
+                    {
+                        throw new TimeoutException();
+                    }
+                }
+                string text = Encoding.ASCII.GetString(received.GetRange(0, end).ToArray());
+                received.RemoveRange(0, end + 1);
+                return text;
+            }
+        }
+
+        public void Write(byte[] buffer, int offset, int count)
+        {
+            stream.Write(buffer, offset, count);
+            stream.Flush();
+        }
+
+        public void Write(string text)
+        {
+            byte[] bytes = Encoding.ASCII.GetBytes(text);
+            Write(bytes, 0, bytes.Length);
+        }
+
+        public void WriteLine(string text)
+        {
+            Write(text + "\n");
+        }
+
+        public void WriteByte(byte value)
+        {
+            Write(new[] { value }, 0, 1);
+        }
+
+        public void Close()
+        {
+            stream?.Dispose();
+            stream = null;
+        }
+
+        public void Dispose()
+        {
+            Close();
+        }
     }
 }
