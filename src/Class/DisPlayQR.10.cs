@@ -206,7 +206,7 @@ namespace QrDisplay.Class
                                     // Image.FromFile keeps the file open until the image is
                                     // disposed. The finally block disposes it, and a missing
                                     // template throws and is logged by the outer catch.
-                                    image = Image.FromFile(Transaction.resource_folder + @"/qrblankpass.jpg");
+                                    image = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + @"/qrblankpass.jpg"));
                                     graphics = Graphics.FromImage(image);
 
 
@@ -215,7 +215,7 @@ namespace QrDisplay.Class
                                     // Touch To Pay " prefix is used.
                                     if (File.Exists(Transaction.resource_folder + @"/rupeesign.png") && amount != "" && amount.ToString().Trim() != "")
                                     {
-                                        image2 = Image.FromFile(Transaction.resource_folder + @"/rupeesign.png");
+                                        image2 = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + @"/rupeesign.png"));
                                     }
 
                                     // The font is 36 pixels in GraphicsUnit.Pixel, so text size
@@ -1176,7 +1176,7 @@ namespace QrDisplay.Class
                                     // wifiandroid gets an 800x480 landscape frame. Nothing is
                                     // drawn on it, so the amount only reaches the device through
                                     // the voice text.
-                                    Bitmap QpImage = (Bitmap)Image.FromFile(generatedwifiimage);
+                                    Bitmap QpImage = (Bitmap)Image.FromFile(Path.GetFullPath(generatedwifiimage));
                                     Bitmap resized = new Bitmap(QpImage, new Size(800, 480));
 
 
@@ -1371,7 +1371,7 @@ namespace QrDisplay.Class
                                         generatedwifiimage = Transaction.resource_folder + @"/ESPinnerbaseimage.jpg";
                                     }
 
-                                    Bitmap QpImage = (Bitmap)Image.FromFile(generatedwifiimage);
+                                    Bitmap QpImage = (Bitmap)Image.FromFile(Path.GetFullPath(generatedwifiimage));
                                     Bitmap resized = new Bitmap(QpImage, new Size(480, 800));
 
 
@@ -1573,7 +1573,7 @@ namespace QrDisplay.Class
                                             generatedwifiimage = Transaction.resource_folder + @"/blankinner240.jpg";
                                         }
 
-                                        Bitmap QpImage = (Bitmap)Image.FromFile(generatedwifiimage);
+                                        Bitmap QpImage = (Bitmap)Image.FromFile(Path.GetFullPath(generatedwifiimage));
                                         Bitmap resized = new Bitmap(QpImage, new Size(800, 480));
 
                                         try
@@ -1704,7 +1704,7 @@ namespace QrDisplay.Class
                                             generatedwifiimage = Transaction.resource_folder + @"/ESPinnerbaseimage.jpg";
                                         }
 
-                                        Bitmap QpImage = (Bitmap)Image.FromFile(generatedwifiimage);
+                                        Bitmap QpImage = (Bitmap)Image.FromFile(Path.GetFullPath(generatedwifiimage));
                                         Bitmap resized = new Bitmap(QpImage, new Size(480, 800));
 
                                         try

@@ -187,7 +187,7 @@ namespace QrDisplay.Class
 								// The template is loaded from disk on every call and disposed in
 								// the finally block. A missing file throws into the outer handler,
 								// and then nothing is sent.
-								mg = Image.FromFile(Transaction.resource_folder + Translate.ToOpposite(119112));
+								mg = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + Translate.ToOpposite(119112)));
 								graphics = Graphics.FromImage(mg);
 								Transaction.font = new Font(Translate.ToOpposite(116590), 36.0f, FontStyle.Bold, GraphicsUnit.Pixel);
 								// The result is discarded. Transaction.font is still replaced with
@@ -1048,7 +1048,7 @@ namespace QrDisplay.Class
 
 								// The source file is opened through Image.FromFile and never
 								// disposed, so the file stays locked while that object is alive.
-								Bitmap mg1 = (Bitmap)Image.FromFile(extractedString1);
+								Bitmap mg1 = (Bitmap)Image.FromFile(Path.GetFullPath(extractedString1));
 								Bitmap resized = new Bitmap((Bitmap)mg1, new Size(800, 480));
 								webApi.resized = resized;
 								Bitmap image = new Bitmap((Bitmap)mg1, new Size(800, 480));
@@ -1193,7 +1193,7 @@ namespace QrDisplay.Class
 									extractedString1 = Transaction.resource_folder + Translate.ToOpposite(118952);
 								}
 
-								Bitmap mg1 = (Bitmap)Image.FromFile(extractedString1);
+								Bitmap mg1 = (Bitmap)Image.FromFile(Path.GetFullPath(extractedString1));
 								Bitmap resized = new Bitmap((Bitmap)mg1, new Size(480, 800));
 								webApi.resized = resized;
 								Bitmap image = new Bitmap((Bitmap)mg1, new Size(480, 800));
@@ -1346,7 +1346,7 @@ namespace QrDisplay.Class
 										extractedString1 = Transaction.resource_folder + Translate.ToOpposite(118866);
 									}
 
-									Bitmap mg1 = (Bitmap)Image.FromFile(extractedString1);
+									Bitmap mg1 = (Bitmap)Image.FromFile(Path.GetFullPath(extractedString1));
 									Bitmap resized = new Bitmap((Bitmap)mg1, new Size(800, 480));
 									webApi.resized = resized;
 									Bitmap image = new Bitmap((Bitmap)mg1, new Size(800, 480));
@@ -1433,7 +1433,7 @@ namespace QrDisplay.Class
 										extractedString1 = Transaction.resource_folder + Translate.ToOpposite(118952);
 									}
 
-									Bitmap mg1 = (Bitmap)Image.FromFile(extractedString1);
+									Bitmap mg1 = (Bitmap)Image.FromFile(Path.GetFullPath(extractedString1));
 									Bitmap resized = new Bitmap((Bitmap)mg1, new Size(480, 800));
 									webApi.resized = resized;
 									Bitmap image = new Bitmap((Bitmap)mg1, new Size(480, 800));

@@ -191,7 +191,7 @@ namespace QrDisplay.Class
                                 }
 
                                 // Load base image
-                                img = Image.FromFile(Transaction.resource_folder + "\\img_background.png");
+                                img = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + "\\img_background.png"));
                                 gimg = Graphics.FromImage(img);
 
                                 string filePath = Transaction.resource_folder + "\\Logo.png";
@@ -205,7 +205,7 @@ namespace QrDisplay.Class
                                         // means the scan prompt.
                                         if (amount != "0.00" && amount.ToString().Trim() != "")
                                         {
-                                            img3 = Image.FromFile(Transaction.resource_folder + "\\Logo.png");
+                                            img3 = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + "\\Logo.png"));
                                         }
                                     }
                                     catch { }
@@ -1052,7 +1052,7 @@ namespace QrDisplay.Class
                                         adImagePath = Transaction.resource_folder + "\\ad_landscape.jpg";
                                     }
 
-                                    Bitmap adImage = (Bitmap)Image.FromFile(adImagePath);
+                                    Bitmap adImage = (Bitmap)Image.FromFile(Path.GetFullPath(adImagePath));
                                     // The landscape frame is 800×480 and the portrait frame below
                                     // is 480×800. The same JPEG size limit applies to both.
                                     var resized = new Bitmap(adImage, new Size(800, 480));
@@ -1221,7 +1221,7 @@ namespace QrDisplay.Class
                                         adImagePath = Transaction.resource_folder + "\\ad_portrait.jpg";
                                     }
 
-                                    Bitmap adImage = (Bitmap)Image.FromFile(adImagePath);
+                                    Bitmap adImage = (Bitmap)Image.FromFile(Path.GetFullPath(adImagePath));
                                     var resized = new Bitmap(adImage, new Size(480, 800));
 
                                     try
@@ -1392,7 +1392,7 @@ namespace QrDisplay.Class
                                             adImagePath = Transaction.resource_folder + "\\ad_landscape.jpg";
                                         }
 
-                                        Bitmap adImage = (Bitmap)Image.FromFile(adImagePath);
+                                        Bitmap adImage = (Bitmap)Image.FromFile(Path.GetFullPath(adImagePath));
                                         var resized = new Bitmap(adImage, new Size(800, 480));
 
                                         try
@@ -1471,7 +1471,7 @@ namespace QrDisplay.Class
                                             adImagePath = Transaction.resource_folder + "\\ad_portrait.jpg";
                                         }
 
-                                        Bitmap adImage = (Bitmap)Image.FromFile(adImagePath);
+                                        Bitmap adImage = (Bitmap)Image.FromFile(Path.GetFullPath(adImagePath));
                                         var resized = new Bitmap(adImage, new Size(480, 800));
 
                                         try

@@ -156,14 +156,14 @@ namespace QrDisplay.Class
 							am = Language.MGS_PAYMENT;
 						}
 
-						mergedImage = Image.FromFile(Transaction.resource_folder+@"\image.png");
+						mergedImage = Image.FromFile(Path.GetFullPath(Transaction.resource_folder+@"\image.png"));
 						graphics = Graphics.FromImage(mergedImage);
 
 						// The coin icon is used only when the file exists and the amount is
 						// neither "0" nor blank. Otherwise the text label is used in its place.
 						if (File.Exists(Transaction.resource_folder + @"\coin.png") && amount != "0" && amount.ToString().Trim()!="")
 						{
-							coin = Image.FromFile(Transaction.resource_folder + @"\coin.png");
+							coin = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + @"\coin.png"));
 						}
 
 						Transaction.font = new Font("Tahoma", 36, FontStyle.Bold, GraphicsUnit.Pixel);
@@ -893,7 +893,7 @@ namespace QrDisplay.Class
 
 						// Image.FromFile keeps the file locked until disposed, and displayImage is
 						// never disposed here.
-						Image displayImage = Image.FromFile(imagePath);
+						Image displayImage = Image.FromFile(Path.GetFullPath(imagePath));
 						Bitmap resized = new Bitmap(displayImage, new Size(800, 480));
 
 						try
@@ -1032,7 +1032,7 @@ namespace QrDisplay.Class
 							imagePath = Transaction.resource_folder + @"\portrait.png";
 						}
 
-						Image displayImage = Image.FromFile(imagePath);
+						Image displayImage = Image.FromFile(Path.GetFullPath(imagePath));
 						Bitmap resized = new Bitmap(displayImage, new Size(480, 800));
 
 						try
@@ -1174,7 +1174,7 @@ namespace QrDisplay.Class
 								imagePath = Transaction.resource_folder + @"\landscape.png";
 							}
 
-							Image displayImage = Image.FromFile(imagePath);
+							Image displayImage = Image.FromFile(Path.GetFullPath(imagePath));
 							Bitmap resized = new Bitmap(displayImage, new Size(800, 480));
 
 							try
@@ -1259,7 +1259,7 @@ namespace QrDisplay.Class
 								imagePath = Transaction.resource_folder + @"\portrait.png";
 							}
 
-							Image displayImage = Image.FromFile(imagePath);
+							Image displayImage = Image.FromFile(Path.GetFullPath(imagePath));
 							Bitmap resized = new Bitmap(displayImage, new Size(480, 800));
 
 							try

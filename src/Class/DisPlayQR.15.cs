@@ -124,7 +124,7 @@ namespace QrDisplay.Class
 
                             // Missing or unreadable files throw here, and the outer catch logs the
                             // error and shows it only when showMsg is set.
-                            Bitmap pfull = (Bitmap)System.Drawing.Image.FromFile(Transaction.resource_folder + "/image/defHeader.png");
+                            Bitmap pfull = (Bitmap)System.Drawing.Image.FromFile(Path.GetFullPath(Transaction.resource_folder + "/image/defHeader.png"));
                             // resized is handed to the UI and stored in preImage, while resized2
                             // is the copy that gets encoded and sent, so encoding never touches
                             // the bitmap the PictureBox is painting.
@@ -856,7 +856,7 @@ namespace QrDisplay.Class
                             Bitmap pfull = null;
                             Bitmap resized = null;
                             Bitmap resized2 = null;
-                            pfull = (Bitmap)System.Drawing.Image.FromFile(Transaction.resource_folder + "/image/defHeader.png");
+                            pfull = (Bitmap)System.Drawing.Image.FromFile(Path.GetFullPath(Transaction.resource_folder + "/image/defHeader.png"));
                             // The tablet uses a 240x320 RGB565 bitmap sent raw over serial, not
                             // JPEG.
                             resized = new Bitmap(pfull, new Size(240, 320));
@@ -928,7 +928,7 @@ namespace QrDisplay.Class
                                 imgPath = Transaction.resource_folder + "/image/defDraw.png";
                             }
                             // 读取并缩放图片
-                            Bitmap pfull = (Bitmap)System.Drawing.Image.FromFile(imgPath);
+                            Bitmap pfull = (Bitmap)System.Drawing.Image.FromFile(Path.GetFullPath(imgPath));
                             // lcd-amt28 is landscape, 800x480. It uploads to wifijpgApi1, not the
                             // wifijpgApi used by tdxserial.
                             Bitmap resized = new Bitmap(pfull, new Size(800, 480));
@@ -1084,7 +1084,7 @@ namespace QrDisplay.Class
                                 imgPath = Transaction.resource_folder + "/image/defDraw.png";
                             }
                             // 读取并缩放图片
-                            Bitmap pfull = (Bitmap)System.Drawing.Image.FromFile(imgPath);
+                            Bitmap pfull = (Bitmap)System.Drawing.Image.FromFile(Path.GetFullPath(imgPath));
                             // epaper-09 uses the same flow as lcd-amt28, but portrait at 480x800.
                             Bitmap resized = new Bitmap(pfull, new Size(480, 800));
 
@@ -1241,7 +1241,7 @@ namespace QrDisplay.Class
                                     imgPath = Transaction.resource_folder + "/image/defDraw.png";
                                 }
                                 // 读取并缩放图片
-                                Bitmap pfull = (Bitmap)System.Drawing.Image.FromFile(imgPath);
+                                Bitmap pfull = (Bitmap)System.Drawing.Image.FromFile(Path.GetFullPath(imgPath));
                                 Bitmap resized = new Bitmap(pfull, new Size(800, 480));
 
                                 try
@@ -1331,7 +1331,7 @@ namespace QrDisplay.Class
                                     imgPath = Transaction.resource_folder + "/image/defDraw.png";
                                 }
                                 // 读取并缩放图片
-                                Bitmap pfull = (Bitmap)System.Drawing.Image.FromFile(imgPath);
+                                Bitmap pfull = (Bitmap)System.Drawing.Image.FromFile(Path.GetFullPath(imgPath));
                                 Bitmap resized = new Bitmap(pfull, new Size(480, 800));
 
                                 try

@@ -151,7 +151,7 @@ namespace QrDisplay.Class
 						{
 							// Image.FromFile keeps nqr.jpg open until the Image is disposed. The
 							// file cannot be replaced while original is alive.
-							Image original = Image.FromFile(Transaction.resource_folder + "\\nqr.jpg");
+							Image original = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + "\\nqr.jpg"));
 							// resized is kept as the preview and as preImage. The identical bitmap
 							// is the copy that gets encoded or converted for the serial and LED
 							// sinks.
@@ -893,7 +893,7 @@ namespace QrDisplay.Class
 						}
 						else
 						{
-							Image original2 = Image.FromFile(Transaction.resource_folder + "\\nqr.jpg");
+							Image original2 = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + "\\nqr.jpg"));
 							Bitmap resized = new Bitmap(original2, new Size(240, 320));
 							Bitmap bitmap2 = new Bitmap(original2, new Size(240, 320));
 							try
@@ -1012,7 +1012,7 @@ namespace QrDisplay.Class
 						{
 							text14 = Transaction.resource_folder + "\\nqr.jpg";
 						}
-						Image original6 = Image.FromFile(text14);
+						Image original6 = Image.FromFile(Path.GetFullPath(text14));
 						// The landscape 7-inch display takes 800x480 and uses wifijpgApi1, not
 						// wifijpgApi.
 						Bitmap resized = new Bitmap(original6, new Size(800, 480));
@@ -1243,7 +1243,7 @@ namespace QrDisplay.Class
 						{
 							text12 = Transaction.resource_folder + "\\nqr.jpg";
 						}
-						Image original5 = Image.FromFile(text12);
+						Image original5 = Image.FromFile(Path.GetFullPath(text12));
 						// The portrait 7-inch display takes 480x800 from nqr_portrait and
 						// otherwise follows the same flow as the landscape branch.
 						Bitmap resized = new Bitmap(original5, new Size(480, 800));
@@ -1473,7 +1473,7 @@ namespace QrDisplay.Class
 							{
 								text16 = Transaction.resource_folder + "\\nqr.jpg";
 							}
-							Image original7 = Image.FromFile(text16);
+							Image original7 = Image.FromFile(Path.GetFullPath(text16));
 							Bitmap resized = new Bitmap(original7, new Size(800, 480));
 							if (from.ToString().Trim().ToLower() == "21")
 							{
@@ -1646,7 +1646,7 @@ namespace QrDisplay.Class
 							{
 								text18 = Transaction.resource_folder + "\\nqr.jpg";
 							}
-							Image original8 = Image.FromFile(text18);
+							Image original8 = Image.FromFile(Path.GetFullPath(text18));
 							Bitmap resized = new Bitmap(original8, new Size(480, 800));
 							if (from.ToString().Trim().ToLower() == "21")
 							{

@@ -203,7 +203,7 @@ namespace QrDisplay.Class
                             // qr.jpg from the resource folder is the background template. The
                             // amount is drawn at y=230 and the bank reference in 5-pt text at (10,
                             // 280). The template must be tall enough for those positions.
-                            bitmap = System.Drawing.Image.FromFile(Transaction.resource_folder + "qr.jpg");
+                            bitmap = System.Drawing.Image.FromFile(Path.GetFullPath(Transaction.resource_folder + "qr.jpg"));
                             g = System.Drawing.Graphics.FromImage(bitmap);
 
                             // The logo is drawn only when logo.png exists and the amount is
@@ -212,7 +212,7 @@ namespace QrDisplay.Class
                             if (File.Exists(Transaction.resource_folder + "logo.png") && amount != "-" &&
                                 amount.ToString().Trim() != "")
                             {
-                                logo = System.Drawing.Image.FromFile(Transaction.resource_folder + "logo.png");
+                                logo = System.Drawing.Image.FromFile(Path.GetFullPath(Transaction.resource_folder + "logo.png"));
                             }
 
 
@@ -1281,7 +1281,7 @@ namespace QrDisplay.Class
                                 }
 
                                 Bitmap bitmap3 =
-                                    (Bitmap)System.Drawing.Image.FromFile(nimage); // create an instance of source image.
+                                    (Bitmap)System.Drawing.Image.FromFile(Path.GetFullPath(nimage)); // create an instance of source image.
                                 // wifi1 is landscape 800×480 and goes to wifijpgApi1, a separate
                                 // address from the plain "wifi" type.
                                 Bitmap resized =
@@ -1492,7 +1492,7 @@ namespace QrDisplay.Class
                                 }
 
                                 Bitmap bitmap3 =
-                                    (Bitmap)System.Drawing.Image.FromFile(nimage); // create an instance of source image.
+                                    (Bitmap)System.Drawing.Image.FromFile(Path.GetFullPath(nimage)); // create an instance of source image.
                                 // wifi1-d is the portrait 480×800 version of the same flow,
                                 // posting to the same wifijpgApi1 endpoints.
                                 Bitmap resized = new Bitmap(bitmap3, new System.Drawing.Size(480, 800)); // resize image
@@ -1696,7 +1696,7 @@ namespace QrDisplay.Class
                                         nimage = Transaction.resource_folder + "adtest.jpg";
                                     }
 
-                                    Bitmap bitmap3 = (Bitmap)System.Drawing.Image.FromFile(nimage);
+                                    Bitmap bitmap3 = (Bitmap)System.Drawing.Image.FromFile(Path.GetFullPath(nimage));
                                     Bitmap resized = new Bitmap(bitmap3, new System.Drawing.Size(800, 480));
                                     Bitmap im2 = new Bitmap(bitmap3, new System.Drawing.Size(800, 480));
                                     try
@@ -1779,7 +1779,7 @@ namespace QrDisplay.Class
                                         nimage = Transaction.resource_folder + "adtest.jpg";
                                     }
 
-                                    Bitmap bitmap3 = (Bitmap)System.Drawing.Image.FromFile(nimage);
+                                    Bitmap bitmap3 = (Bitmap)System.Drawing.Image.FromFile(Path.GetFullPath(nimage));
                                     Bitmap resized = new Bitmap(bitmap3, new System.Drawing.Size(480, 800));
                                     Bitmap im2 = new Bitmap(bitmap3, new System.Drawing.Size(480, 800));
                                     try
