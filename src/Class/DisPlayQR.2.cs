@@ -1024,22 +1024,22 @@ namespace QrDisplay.Class
                                                 {
                                                     try
                                                     {
-                                                        Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     try
                                                     {
-                                                        Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     try
                                                     {
-                                                        Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     try
                                                     {
-                                                        Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                 }
@@ -1055,22 +1055,22 @@ namespace QrDisplay.Class
                                                         {
                                                             // The previews show resizedv, the same frame that is
                                                             // encoded for the socket.
-                                                            Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         // A positive imagesize gives the converter a byte
@@ -1267,22 +1267,22 @@ namespace QrDisplay.Class
                                                 {
                                                     try
                                                     {
-                                                        Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     try
                                                     {
-                                                        Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     try
                                                     {
-                                                        Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     try
                                                     {
-                                                        Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     byte[] imageBytesd;
@@ -1390,22 +1390,22 @@ namespace QrDisplay.Class
                                                         // measured and encoded below.
                                                         try
                                                         {
-                                                            Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         // Only the length of this output is compared with
@@ -1473,22 +1473,22 @@ namespace QrDisplay.Class
                                                             {
                                                                 try
                                                                 {
-                                                                    Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = resized11; }));
+                                                                    Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(resized11); }));
                                                                 }
                                                                 catch { }
                                                                 try
                                                                 {
-                                                                    Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = resized11; }));
+                                                                    Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(resized11); }));
                                                                 }
                                                                 catch { }
                                                                 try
                                                                 {
-                                                                    Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = resized11; }));
+                                                                    Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(resized11); }));
                                                                 }
                                                                 catch { }
                                                                 try
                                                                 {
-                                                                    Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = resized11; }));
+                                                                    Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(resized11); }));
                                                                 }
                                                                 catch { }
                                                                 imageBytes = Global.f.ToBmp16(resized11);
@@ -1664,22 +1664,22 @@ namespace QrDisplay.Class
                                                 {
                                                     try
                                                     {
-                                                        Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     try
                                                     {
-                                                        Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     try
                                                     {
-                                                        Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     try
                                                     {
-                                                        Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     byte[] imageBytesd;
@@ -1759,22 +1759,22 @@ namespace QrDisplay.Class
                                                     {
                                                         try
                                                         {
-                                                            Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         // As in sf101_api, only the size of this output is
@@ -1837,22 +1837,22 @@ namespace QrDisplay.Class
                                                             {
                                                                 try
                                                                 {
-                                                                    Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = resized11; }));
+                                                                    Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(resized11); }));
                                                                 }
                                                                 catch { }
                                                                 try
                                                                 {
-                                                                    Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = resized11; }));
+                                                                    Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(resized11); }));
                                                                 }
                                                                 catch { }
                                                                 try
                                                                 {
-                                                                    Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = resized11; }));
+                                                                    Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(resized11); }));
                                                                 }
                                                                 catch { }
                                                                 try
                                                                 {
-                                                                    Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = resized11; }));
+                                                                    Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(resized11); }));
                                                                 }
                                                                 catch { }
                                                                 imageBytes = Global.f.ToBmp16(resized11);
@@ -2021,22 +2021,22 @@ namespace QrDisplay.Class
                                                 {
                                                     try
                                                     {
-                                                        Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     try
                                                     {
-                                                        Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     try
                                                     {
-                                                        Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     try
                                                     {
-                                                        Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = largeImage; }));
+                                                        Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                     }
                                                     catch { }
                                                     byte[] imageBytesd;
@@ -2117,22 +2117,22 @@ namespace QrDisplay.Class
                                                     {
                                                         try
                                                         {
-                                                            Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = resizedv; }));
+                                                            Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(resizedv); }));
                                                         }
                                                         catch { }
                                                         // Only the size of this output is compared with the
@@ -2195,22 +2195,22 @@ namespace QrDisplay.Class
                                                             {
                                                                 try
                                                                 {
-                                                                    Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = resized11; }));
+                                                                    Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(resized11); }));
                                                                 }
                                                                 catch { }
                                                                 try
                                                                 {
-                                                                    Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = resized11; }));
+                                                                    Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(resized11); }));
                                                                 }
                                                                 catch { }
                                                                 try
                                                                 {
-                                                                    Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = resized11; }));
+                                                                    Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(resized11); }));
                                                                 }
                                                                 catch { }
                                                                 try
                                                                 {
-                                                                    Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = resized11; }));
+                                                                    Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(resized11); }));
                                                                 }
                                                                 catch { }
                                                                 imageBytes = Global.f.ToBmp16(resized11);
@@ -2388,22 +2388,22 @@ namespace QrDisplay.Class
                                                     {
                                                         try
                                                         {
-                                                            Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = largeImage; }));
+                                                            Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = largeImage; }));
+                                                            Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = largeImage; }));
+                                                            Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = largeImage; }));
+                                                            Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                         }
                                                         catch { }
                                                     }
@@ -2417,22 +2417,22 @@ namespace QrDisplay.Class
                                                         {
                                                             try
                                                             {
-                                                                Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = resized1; }));
+                                                                Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(resized1); }));
                                                             }
                                                             catch { }
                                                             try
                                                             {
-                                                                Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = resized1; }));
+                                                                Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(resized1); }));
                                                             }
                                                             catch { }
                                                             try
                                                             {
-                                                                Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = resized1; }));
+                                                                Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(resized1); }));
                                                             }
                                                             catch { }
                                                             try
                                                             {
-                                                                Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = resized1; }));
+                                                                Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(resized1); }));
                                                             }
                                                             catch { }
                                                             byte[] imageBytes1;
@@ -2594,22 +2594,22 @@ namespace QrDisplay.Class
                                                     {
                                                         try
                                                         {
-                                                            Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = largeImage; }));
+                                                            Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = largeImage; }));
+                                                            Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = largeImage; }));
+                                                            Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                         }
                                                         catch { }
                                                         try
                                                         {
-                                                            Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = largeImage; }));
+                                                            Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(largeImage); }));
                                                         }
                                                         catch { }
                                                     }
@@ -2623,22 +2623,22 @@ namespace QrDisplay.Class
                                                         {
                                                             try
                                                             {
-                                                                Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = resized1; }));
+                                                                Global.busy21.pictureBox1.Invoke(new System.Action(() => { Global.busy21.pictureBox1.BackgroundImage = new Bitmap(resized1); }));
                                                             }
                                                             catch { }
                                                             try
                                                             {
-                                                                Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = resized1; }));
+                                                                Global.busy21Cash.pictureBox1.Invoke(new System.Action(() => { Global.busy21Cash.pictureBox1.BackgroundImage = new Bitmap(resized1); }));
                                                             }
                                                             catch { }
                                                             try
                                                             {
-                                                                Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = resized1; }));
+                                                                Global.petPooja.pictureBox1.Invoke(new System.Action(() => { Global.petPooja.pictureBox1.BackgroundImage = new Bitmap(resized1); }));
                                                             }
                                                             catch { }
                                                             try
                                                             {
-                                                                Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = resized1; }));
+                                                                Global.mainform.pictureBox1.Invoke(new System.Action(() => { Global.mainform.pictureBox1.BackgroundImage = new Bitmap(resized1); }));
                                                             }
                                                             catch { }
                                                             byte[] imageBytes1;
