@@ -277,9 +277,8 @@ namespace QrDisplay.Class
 
                                         try
                                         {
-                                            // Only the preview of the form named by from is
-                                            // filled. An unknown or empty from still sets preImage
-                                            // but fills no preview. A null from throws, and the
+                                            // The preview of the form named by from is filled, the
+                                            // main window's for any other from. A null from throws, and the
                                             // surrounding try swallows it, so preImage is not set
                                             // in that case.
                                             if (from.ToString().Trim().ToLower() == "busy21")
@@ -294,6 +293,10 @@ namespace QrDisplay.Class
                                             else if (from.ToString().Trim().ToLower() == "petpooja")
                                             {
                                                 Global.petPooja.pictureBox1.Invoke(new Action(() => Global.petPooja.pictureBox1.BackgroundImage = resized));
+                                            }
+                                            else
+                                            {
+                                                Global.mainform.pictureBox1.Invoke(new Action(() => Global.mainform.pictureBox1.BackgroundImage = resized));
                                             }
                                             try
                                             {
@@ -1102,6 +1105,10 @@ namespace QrDisplay.Class
                                             else if (from.ToString().Trim().ToLower() == "petpooja")
                                             {
                                                 Global.petPooja.pictureBox1.Invoke(new Action(() => Global.petPooja.pictureBox1.BackgroundImage = resized));
+                                            }
+                                            else
+                                            {
+                                                Global.mainform.pictureBox1.Invoke(new Action(() => Global.mainform.pictureBox1.BackgroundImage = resized));
                                             }
                                             try
                                             {

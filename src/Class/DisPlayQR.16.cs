@@ -161,9 +161,6 @@ namespace QrDisplay.Class
 							{
 								if (from.ToString().Trim().ToLower() == "21")
 								{
-									// There is no main-form case here, unlike the clearing step
-									// above. For any other "from", the main preview stays null on
-									// these types.
 									Global.busy21.pictureBox1.Invoke(new Action(() => Global.busy21.pictureBox1.Image = resized));
 								}
 								else if (from.ToString().Trim().ToLower() == "21cash")
@@ -173,6 +170,10 @@ namespace QrDisplay.Class
 								else if (from.ToString().Trim().ToLower() == "petpooja")
 								{
 									Global.petPooja.pictureBox1.Invoke(new Action(() => Global.petPooja.pictureBox1.Image = resized));
+								}
+								else
+								{
+									Global.mainform.pictureBox1.Invoke(new Action(() => Global.mainform.pictureBox1.Image = resized));
 								}
 								try
 								{
@@ -909,6 +910,10 @@ namespace QrDisplay.Class
 								else if (from.ToString().Trim().ToLower() == "petpooja")
 								{
 									Global.petPooja.pictureBox1.Invoke(new Action(() => Global.petPooja.pictureBox1.Image = resized));
+								}
+								else
+								{
+									Global.mainform.pictureBox1.Invoke(new Action(() => Global.mainform.pictureBox1.Image = resized));
 								}
 								try
 								{
