@@ -71,9 +71,10 @@ namespace QrDisplay
             }
             CheckCloudStatus();
             BeginInvoke(new MethodInvoker(async () => await new CloudService().StartAsync()));
-            // The welcome screen comes up at start when welcometimer.txt and onwelcome.txt ask
-            // for it; the adverts cycle while advertisementqr.txt gives them a time.
-            if (Global.f.autosetwelcometime > 0 && Global.f.onWelcome1.Trim().ToLower() == "yes")
+            // The welcome screen comes up at start when welcometimer.txt asks for it (onwelcome.txt
+            // is read by the welcome screen itself); the adverts cycle while advertisementqr.txt
+            // gives them a time.
+            if (Global.f.autosetwelcometime > 0)
             {
                 DisPlayQR.start = new ParameterizedThreadStart(new DisPlayQR().autodisplaywelcome);
                 DisPlayQR.showWelcomeScreen = new Thread(DisPlayQR.start);
