@@ -884,15 +884,15 @@ namespace QrDisplay.Class
         public async void ShowWelcomeMethod(object from)
         {
             // defaultScreenMSg is in seconds, so 5 means a 5000 ms wait before the welcome screen
-            // returns.
-            await System.Threading.Tasks.Task.Delay(Global.f.defaultScreenMSg * 1000);
+            // returns. The wait holds the thread, so a screen shown meanwhile can abort it.
+            Thread.Sleep(Global.f.defaultScreenMSg * 1000);
             await WelcomeString(true, from.ToString());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async void ShowWelcomeMethod1(object from)
         {
-            await System.Threading.Tasks.Task.Delay(Global.f.defaultScreenMSg * 1000);
+            Thread.Sleep(Global.f.defaultScreenMSg * 1000);
             await WelcomeString1(Global.f.welcomescreen, true, "Class.DisPlayQR; ShowWelcomeMethod1()");
         }
 
