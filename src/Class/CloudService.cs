@@ -118,7 +118,7 @@ namespace QrDisplay.Class
 
                         var mqttClientOptionsbuilder = new MqttClientOptionsBuilder()
                                     .WithClientId(cloudid.ToString().Trim())
-                                    .WithTcpServer(kgbOBx7BanbFa22Hp9.ol99ukmDA(115856), 31883)
+                                    .WithTcpServer(string.IsNullOrWhiteSpace(Global.f.mqttdomain) ? kgbOBx7BanbFa22Hp9.ol99ukmDA(115856) : Global.f.mqttdomain.Trim(), 31883)
                                     .WithTimeout(TimeSpan.FromSeconds(keepalivetimeout))
                                     .WithCleanSession()
                                     .WithCredentials(kgbOBx7BanbFa22Hp9.ol99ukmDA(115904), kgbOBx7BanbFa22Hp9.ol99ukmDA(115920));

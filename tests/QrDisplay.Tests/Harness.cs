@@ -203,14 +203,15 @@ namespace QrDisplay.Tests
         }
     }
 
-    /// <summary>Debian's mosquitto on a free loopback port, and mosquitto_sub to read a topic.</summary>
+    /// <summary>Debian's mosquitto on loopback (a free port, or the given one), and mosquitto_sub to read a topic.</summary>
     public sealed class Broker : IDisposable
     {
-        public readonly int Port = Wait.FreePort();
+        public readonly int Port;
         private Process mosquitto;
 
-        public Broker()
+        public Broker(int port = 0)
         {
+            Port = port > 0 ? port : Wait.FreePort();
             Start();
         }
 
