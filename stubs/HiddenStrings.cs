@@ -1,11 +1,11 @@
 // Stand-in for the program's hidden string tables (StringStore, kgbOBx7BanbFa22Hp9, Translate).
-// Their text is not recovered here: each call returns an opaque key made of its number alone,
-// so a file named by one is still written and read back under the same name.
+// Their text is not recovered here: each call returns an opaque key made of its number alone
+// ("/" and n), so a file named by one is still written and read back under the same name.
 namespace QrDisplay
 {
     public static class StringStore
     {
-        public static string Get(int n) { return "\\" + n; }
+        public static string Get(int n) { return "/" + n; }
     }
 
     public static class Translate

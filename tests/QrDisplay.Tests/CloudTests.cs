@@ -53,14 +53,17 @@ namespace QrDisplay.Tests
         }
 
         [Fact]
-        public void AMessageOnASubscribedTopicIsStored()
+        public void AMessageOnASubscribedTopicIsStoredAndShownAsSuccess()
         {
+            using (var speaker = new Speaker())
             using (var broker = new Broker(31883))
             using (var app = StartWithFeed())
             {
                 PublishUntilStored(app, broker, "shop/other", "{\"sender\":\"bank\",\"message\":\"Paid%20125.50%20by%20UPI\",\"type\":\"upi\",\"clientid\":\"client-1\"}");
 
                 Assert.Equal(new[] { "bank", "Paid 125.50 by UPI", "upi", "client-1" }, CloudRows(app)[0]);
+                // The success screen (ShowSuccess1) announces the message.
+                Assert.True(Wait.Until(() => speaker.Spoken.Any(s => s.Text == "Paid 125.50 by UPI")), "no success announcement: " + app.Output);
             }
         }
 
@@ -89,8 +92,8 @@ namespace QrDisplay.Tests
                 Assert.True(Wait.Until(() => CloudRows(app).Count == 201, 15000), "stored: " + CloudRows(app).Count);
                 List<string[]> rows = CloudRows(app);
                 Assert.Equal(new[] { "", "line 199", "", "" }, rows[198]);
-                Assert.Equal(new[] { "", "\\110826", "", "" }, rows[199]);
-                Assert.Equal(new[] { "", "\\110826", "", "" }, rows[200]);
+                Assert.Equal(new[] { "", "/110826", "", "" }, rows[199]);
+                Assert.Equal(new[] { "", "/110826", "", "" }, rows[200]);
             }
         }
 
