@@ -32,7 +32,7 @@ namespace QrDisplay
             return connection;
         }
 
-        private static DataTable Query(string sql, params object[] values)
+        internal static DataTable Query(string sql, params object[] values)
         {
             lock (dbLock)
             {

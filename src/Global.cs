@@ -17,6 +17,27 @@ namespace QrDisplay
         public static bool isRegisteredUser;
         public static string seriallineend = "\n";
 
+        // The UPI QR's order (DisPlayQR.6).
+        public static string orderId;
+        public static Class.WebView CurrentWebView = new Class.WebView();
+
+        // The quick-pay terminal (DisPlayQR.13): online or not, merchant, configuration, serial
+        // number, model, device flag, app id, current order, QR placements, the lock and state of
+        // the QR request, and the payment SDK.
+        public static int isonline;
+        public static string customer_id;
+        public static Class.TerminalConfig config = new Class.TerminalConfig();
+        public static string deviceserno;
+        public static string type;
+        public static int deviceflag;
+        public static string appId;
+        public static string orderid;
+        public static string amount;
+        public static Newtonsoft.Json.Linq.JArray namelist = new Newtonsoft.Json.Linq.JArray();
+        public static readonly object zhengposdeviceid_object = new object();
+        public static Class.DispQrCode dispQrCode_object = new Class.DispQrCode();
+        public static easysdk easysdk = new easysdk();
+
         // A picture for a Wi-Fi display (DisPlayQR.11).
         public class WebApi : Class.ScreenPreview
         {

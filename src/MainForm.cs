@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using System.Threading;
 using QrDisplay.Class;
@@ -31,6 +32,29 @@ namespace QrDisplay
         public SmoothingMode smoothingMode = SmoothingMode.HighQuality;
         public PixelOffsetMode pixelOffsetMode = PixelOffsetMode.HighQuality;
         public CompositingQuality compositingQuality = CompositingQuality.HighQuality;
+        // PrintImageAsync's sources: a picture file, the animated QR (its frame advances while
+        // the motor runs; Ani_Index counts from 1) and a text that replaces the order's QR text.
+        public TextBox txt_filepath = new TextBox();
+        public bool Enable_Ani_QR;
+        public bool Is_motor_start;
+        public int Ani_Index = 1;
+        public string UrlForPrint;
+
+        // The UPI QR's cash view (DisPlayQR.6): amount, invoice and their captions.
+        public Panel panel1 = new Panel();
+        public Label label33 = new Label();
+        public Label label34 = new Label();
+        public Label label42 = new Label();
+        public Label labelAmountFinal = new Label();
+        public Label label1AmountFinal = new Label();
+        public TextBox txtinvoice = new TextBox();
+
+        // Quick pay (DisPlayQR.13): the device id sent, the server's clock offset in seconds, the
+        // pay type, and whether the last order was taken.
+        public string appid = "";
+        public long timestamp_deviation;
+        public string payType = "";
+        public bool isSendStatus;
 
         public MainForm()
         {
@@ -106,6 +130,61 @@ namespace QrDisplay
             {
                 display.Open(false);
             }
+        }
+
+        /// <summary>Clears the last order from the window before a new UPI QR (DisPlayQR.6).</summary>
+        public void New_Clear_Window()
+        {
+            pictureBox1.Image = null;
+            label_amount.Text = "";
+            label_orderid.Text = "";
+        }
+
+        /// <summary>Shows the amount (rupees) and order of a new UPI QR (DisPlayQR.6).</summary>
+        public void dynamic_QR_payment(string payment_modes, string payment_modes_value, string mnoid, string orderid, string amount, string dynamicQR_string)
+        {
+            label_amount.Text = amount;
+            label_orderid.Text = orderid;
+        }
+
+        /// <summary>The quick-pay server's address: line 1 of quickpay.txt.</summary>
+        public string getServerUrl()
+        {
+            return QuickPaySetting(0);
+        }
+
+        /// <summary>The path of the quick-pay API under the server: line 2 of quickpay.txt.</summary>
+        public string getApiUrl()
+        {
+            return QuickPaySetting(1);
+        }
+
+        private static string QuickPaySetting(int line)
+        {
+            try
+            {
+                return File.ReadAllLines(Application.StartupPath + "\\quickpay.txt")[line].Trim();
+            }
+            catch
+            {
+                return "";
+            }
+        }
+
+        /// <summary>The signature of a quick-pay request: SHA-256 (hex) of the device id, time and body.</summary>
+        public string getSignature(string time, string body)
+        {
+            using (var sha = System.Security.Cryptography.SHA256.Create())
+            {
+                return BitConverter.ToString(sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(appid + time + body))).Replace("-", "").ToLower();
+            }
+        }
+
+        /// <summary>The index of the checked radio button among the named one's group; -1 when none.</summary>
+        public int RadioSelected(string name)
+        {
+            Control[] found = Controls.Find(name, true);
+            return found.Length == 0 ? -1 : found[0].Parent.Controls.OfType<RadioButton>().ToList().FindIndex(radio => radio.Checked);
         }
 
         /// <summary>

@@ -734,7 +734,7 @@ namespace QrDisplay
 
 		public void ReadGrammar()
 		{
-			// The three files are read independently, so one failing does not stop the others, and
+			// The files are read independently, so one failing does not stop the others, and
 			// each failing field keeps its previous value.
 			try
 			{
@@ -756,6 +756,20 @@ namespace QrDisplay
 			{
 				string contents = File.ReadAllText(Application.StartupPath + ("\\pendinggrammar.txt"));
 				pendinggrammar = contents;
+			}
+			catch
+			{
+			}
+			try
+			{
+				BlockGrammar = File.ReadAllText(Application.StartupPath + ("\\blockgrammar.txt"));
+			}
+			catch
+			{
+			}
+			try
+			{
+				UsedGrammar = File.ReadAllText(Application.StartupPath + ("\\usedgrammar.txt"));
 			}
 			catch
 			{

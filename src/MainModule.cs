@@ -337,8 +337,10 @@ namespace QrDisplay
         private string UsedGrammar_FILE;
 
 
-        private string SuccessGrammar;
-        private string FailGrammar;
+        // The grammars of checkRegexSuccess and checkRegexFail are those of successgrammar.txt and
+        // failgrammar.txt; blockgrammar.txt and usedgrammar.txt give the other two (ReadGrammar).
+        private string SuccessGrammar { get { return successgrammar; } }
+        private string FailGrammar { get { return failgrammar; } }
         private string BlockGrammar;
         private string UsedGrammar;
 

@@ -624,7 +624,7 @@ namespace QrDisplay.Class
                 // Uses the first byte segment of the decoded result. This step needs BYTE_SEGMENTS
                 // in the result metadata; if it is absent, the lookup throws.
                 var chunks = SplitStringInChunks(string.Join(",", ((IList<byte[]>)result.ResultMetadata[ResultMetadataType.BYTE_SEGMENTS])[0]).Replace("[", "").Replace("]", ""));
-                var byteArrays = chunks.Select(s => Convert.ToByte(s.Replace(" ", ""), 2)).ToArray();
+                var byteArrays = chunks.Split(' ').Select(s => Convert.ToByte(s.Replace(" ", ""), 2)).ToArray();
                 return byteArrays;
             }
             return default(byte[]);
