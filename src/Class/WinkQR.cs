@@ -26,7 +26,7 @@ namespace QrDisplay.Class
                 return Task.FromResult<string>(null);
             }
             string rupees = (Convert.ToDecimal(amount) / 100).ToString("0.00", CultureInfo.InvariantCulture);
-            return Task.FromResult("upi://pay?pa=" + Uri.EscapeDataString(vpa) + "&pn=" + Uri.EscapeDataString(name) + "&tr=" + Uri.EscapeDataString(orderid) + "&am=" + rupees + "&cu=INR");
+            return Task.FromResult("upi://pay?pa=" + vpa + "&pn=" + Uri.EscapeDataString(name) + "&tr=" + Uri.EscapeDataString(orderid) + "&am=" + rupees + "&cu=INR");
         }
 
         /// <summary>Draws the QR of data to generatedqr.png.</summary>
@@ -35,8 +35,9 @@ namespace QrDisplay.Class
             string folder = Assembly.GetExecutingAssembly().Location.Replace(@"QrDisplay.exe", @"") + "\\winksource\\generatedQR";
             Directory.CreateDirectory(folder);
             using (Bitmap qr = BarcodeHelper.GetQRCodeByText(data))
+            using (var file = new FileStream(folder + "\\generatedqr.png", FileMode.Create))
             {
-                qr.Save(folder + "\\generatedqr.png", ImageFormat.Png);
+                qr.Save(file, ImageFormat.Png);
             }
         }
     }
