@@ -18,9 +18,9 @@ namespace QrDisplay.Tests
     /// on a thread of its own with a message loop, as the display pieces expect when they call it
     /// from their tasks.
     /// </summary>
-    public sealed class MainWindow : IDisposable
+    public sealed class OtherPiecesWindow : IDisposable
     {
-        public MainWindow()
+        public OtherPiecesWindow()
         {
             var ready = new ManualResetEventSlim();
             var thread = new Thread(() =>
@@ -47,11 +47,11 @@ namespace QrDisplay.Tests
         }
     }
 
-    public class OtherPiecesTests : IClassFixture<MainWindow>
+    public class OtherPiecesTests : IClassFixture<OtherPiecesWindow>
     {
         private static Bitmap Shown()
         {
-            return MainWindow.OnUi(() => new Bitmap(Global.mainform.pictureBox1.Image));
+            return OtherPiecesWindow.OnUi(() => new Bitmap(Global.mainform.pictureBox1.Image));
         }
 
         private static string Decode(Bitmap picture)
@@ -66,7 +66,7 @@ namespace QrDisplay.Tests
 
             ((Task<string>)pay.Invoke(new DisPlayQR(), new object[] { "12345", "ORD6", "INV6", "MNO6", "QR6", null, "qr", false, "shop@upi" })).Wait(10000);
 
-            Assert.True(Wait.Until(() => MainWindow.OnUi(() => Global.mainform.label_amount.Text) == "123.45"));
+            Assert.True(Wait.Until(() => OtherPiecesWindow.OnUi(() => Global.mainform.label_amount.Text) == "123.45"));
             Bitmap shown = Shown();
             Assert.Equal(new Size(300, 300), shown.Size);
             Assert.Equal("upi://pay?pa=shop@upi&pn=&tr=ORD6&am=123.45&cu=INR", Decode(shown));
@@ -89,7 +89,7 @@ namespace QrDisplay.Tests
             Bitmap shown = Shown();
             Assert.Equal(new Size(300, 300), shown.Size);
             Assert.Equal("upi://pay?pa=shop@upi&am=5.00", Decode(shown));
-            Assert.StartsWith("圖片大小 : ", MainWindow.OnUi(() => Global.mainform.label35.Text));
+            Assert.StartsWith("圖片大小 : ", OtherPiecesWindow.OnUi(() => Global.mainform.label35.Text));
         }
 
         [Fact]
@@ -115,7 +115,7 @@ namespace QrDisplay.Tests
                 }
                 red.Save(file);
             }
-            MainWindow.OnUi(() => Global.mainform.txt_filepath.Text = file);
+            OtherPiecesWindow.OnUi(() => Global.mainform.txt_filepath.Text = file);
             try
             {
                 new DisPlayQR().PrintImageAsync("ORD8", false).Wait(20000);
@@ -125,7 +125,7 @@ namespace QrDisplay.Tests
             }
             finally
             {
-                MainWindow.OnUi(() => Global.mainform.txt_filepath.Text = "");
+                OtherPiecesWindow.OnUi(() => Global.mainform.txt_filepath.Text = "");
                 File.Delete(file);
             }
         }
@@ -160,12 +160,13 @@ namespace QrDisplay.Tests
                 Assert.Equal("T13", (string)order["terminal_id"]);
                 Assert.Equal(server.Url + "Notify/WxNotify/WxNotifyUrl/notify_url.ashx", (string)order["notify_url"]);
                 Assert.True(Global.mainform.isSendStatus);
+                Assert.Equal(DispQrCode.Status.None, Global.dispQrCode_object.status);
                 Assert.Equal("https://pay.example/q/ORD13", Decode(Shown()));
             }
         }
 
         [Fact]
-        public void QuickPayAsksNoOrderWhenOfflineOrOnceItWasAsked()
+        public void QuickPayAsksNoOrderWhenOfflineOrNotArmed()
         {
             using (var server = new Listener { Reply = "{\"Status\":{\"ServiceStatus\":0},\"Data\":\"x\"}" })
             {
@@ -176,20 +177,31 @@ namespace QrDisplay.Tests
                 Assert.Equal(server.Url + "api/GroupTTSReport", server.Requests[0].Url);
 
                 Global.isonline = 1;
+                Global.dispQrCode_object.status = DispQrCode.Status.None;
                 new DisPlayQR().GetQuickPayCallbackAsync("500", "ORD13", "INV13", "MNO13", "QR13", "").Wait(20000);
-                new DisPlayQR().GetQuickPayCallbackAsync("500", "ORD13", "INV13", "MNO13", "QR13", "").Wait(20000);
-                Assert.Equal(2, server.Requests.Count);
+                Assert.Single(server.Requests);
             }
         }
 
         [Fact]
         public void CheckRegexMethodsMatchTheGrammarFiles()
         {
-            File.WriteAllText(Path.Combine(Application.StartupPath, "successgrammar.txt"), "PAID row (?<row_id>.*) name (?<pohon_name>.*) end");
-            File.WriteAllText(Path.Combine(Application.StartupPath, "failgrammar.txt"), "FAIL code ([0-9]+) at ([a-z]+)");
-            File.WriteAllText(Path.Combine(Application.StartupPath, "blockgrammar.txt"), "BLOCKED");
-            File.WriteAllText(Path.Combine(Application.StartupPath, "usedgrammar.txt"), "USED {d} in {town}");
+            var grammars = new System.Collections.Generic.Dictionary<string, string>
+            {
+                { "successgrammar.txt", "PAID row (?<row_id>.*) name (?<pohon_name>.*) end" },
+                { "failgrammar.txt", "FAIL code ([0-9]+) at ([a-z]+)" },
+                { "blockgrammar.txt", "BLOCKED" },
+                { "usedgrammar.txt", "USED {d} in {town}" },
+            };
+            foreach (var grammar in grammars)
+            {
+                File.WriteAllText(Path.Combine(Application.StartupPath, grammar.Key), grammar.Value);
+            }
             Program.LoadSettings();
+            foreach (var grammar in grammars)
+            {
+                File.Delete(Path.Combine(Application.StartupPath, grammar.Key));
+            }
 
             Assert.Equal("//// sMessageToMobile Begin|[success]|7|Ali|||", Global.f.checkRegexSuccess("PAID row 7 name Ali end"));
             Assert.Equal("\n42\n\n\n\n\n", Global.f.checkRegexFail("FAIL code 42 at shop"));
