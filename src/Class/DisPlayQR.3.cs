@@ -162,7 +162,7 @@ namespace QrDisplay.Class
                             };
                             qrCode.Format = ZXing.BarcodeFormat.QR_CODE;
                             System.Drawing.Bitmap theOQrCodel = qrCode.Write(endcode.ToString());
-                            bmp = System.Drawing.Image.FromFile(Transaction.resource_folder + @"\240.jpg");
+                            bmp = System.Drawing.Image.FromFile(Path.GetFullPath(Transaction.resource_folder + @"\240.jpg"));
                             // The background is always laid out at 320x480, whatever the display
                             // type. minidisp later scales this finished layout down to 240x320
                             // instead of drawing its own.
@@ -677,7 +677,7 @@ namespace QrDisplay.Class
                                 path1 = Transaction.resource_folder + @"\images (1).png";
                             }
 
-                            bitmap = System.Drawing.Image.FromFile(path1);
+                            bitmap = System.Drawing.Image.FromFile(Path.GetFullPath(path1));
                             // The display branch builds a landscape 800x480 image.
                             bitmap = new System.Drawing.Bitmap(bitmap, new System.Drawing.Size(800, 480));
                             // overlayImage points at the QR bitmap so the finally block disposes
@@ -838,7 +838,7 @@ namespace QrDisplay.Class
                                 path1 = Transaction.resource_folder + @"\YK042\scan.jpg";
                             }
 
-                            bitmap = System.Drawing.Image.FromFile(path1);
+                            bitmap = System.Drawing.Image.FromFile(Path.GetFullPath(path1));
                             bitmap = new System.Drawing.Bitmap(bitmap, new System.Drawing.Size(480, 800));
                             overlayImage = theOQrCodel;
                             g = Graphics.FromImage(bitmap);
@@ -971,7 +971,7 @@ namespace QrDisplay.Class
                                     path1 = Transaction.resource_folder + @"\images (1).png";
                                 }
 
-                                bitmap = System.Drawing.Image.FromFile(path1);
+                                bitmap = System.Drawing.Image.FromFile(Path.GetFullPath(path1));
                                 bitmap = new System.Drawing.Bitmap(bitmap, new System.Drawing.Size(800, 480));
                                 overlayImage = theOQrCodel;
                                 g = Graphics.FromImage(bitmap);
@@ -1106,7 +1106,7 @@ namespace QrDisplay.Class
                                     path1 = Transaction.resource_folder + @"\YK042\scan.jpg";
                                 }
 
-                                bitmap = System.Drawing.Image.FromFile(path1);
+                                bitmap = System.Drawing.Image.FromFile(Path.GetFullPath(path1));
                                 bitmap = new System.Drawing.Bitmap(bitmap, new System.Drawing.Size(480, 800));
                                 overlayImage = theOQrCodel;
                                 g = Graphics.FromImage(bitmap);

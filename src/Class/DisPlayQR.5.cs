@@ -216,13 +216,13 @@ namespace QrDisplay.Class
                                 // The background is the resource_folder path itself with ".bmp"
                                 // added, not a file inside that folder. A missing file throws and
                                 // is logged by the outer catch.
-                                image = Image.FromFile(Transaction.resource_folder + ".bmp");
+                                image = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + ".bmp"));
                                 qrImage = barcodeBitmap;
                                 // The rupee logo is drawn only for a real amount. "NA" or a blank
                                 // amount uses the text-only layout below.
                                 if (File.Exists(Transaction.resource_folder + "logo.png") && (amount != "NA" && amount.ToString().Trim() != ""))
                                 {
-                                    invoiceImage = Image.FromFile(Transaction.resource_folder + @"logo.png");
+                                    invoiceImage = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + @"logo.png"));
                                 }
                                 graphics = Graphics.FromImage(image);
                                 // Centres the 280-pixel QR horizontally and uses the same offset
@@ -234,7 +234,7 @@ namespace QrDisplay.Class
                                 var bottomLeftImagepath = Transaction.resource_folder + "customlogo.png";
                                 if (File.Exists(bottomLeftImagepath))
                                 {
-                                    logoImage = Image.FromFile(bottomLeftImagepath);
+                                    logoImage = Image.FromFile(Path.GetFullPath(bottomLeftImagepath));
                                     // Same centring as the QR, so a square custom logo sits
                                     // exactly over the QR centre. The H error-correction level is
                                     // what keeps the code readable under it.
@@ -1201,7 +1201,7 @@ namespace QrDisplay.Class
                                 {
                                     backgroundpath = Transaction.resource_folder + @"tp310\480x800pixel.png";
                                 }
-                                image = Image.FromFile(backgroundpath);
+                                image = Image.FromFile(Path.GetFullPath(backgroundpath));
 
                                 // Any background is stretched to 800x480, whatever its shape, so
                                 // the fixed pixel positions below always land in the same place.
@@ -1210,7 +1210,7 @@ namespace QrDisplay.Class
 
                                 if (File.Exists(Transaction.resource_folder + @"logo.png"))
                                 {
-                                    invoiceImage = Image.FromFile(Transaction.resource_folder + @"logo.png");
+                                    invoiceImage = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + @"logo.png"));
                                 }
                                 graphics = Graphics.FromImage(image);
                                 // With an 800-wide frame and a 280 QR: x = (800-280+480)/2 = 500
@@ -1221,7 +1221,7 @@ namespace QrDisplay.Class
                                 var bottomLeftImagepath = Transaction.resource_folder + "customlogo.png";
                                 if (File.Exists(bottomLeftImagepath))
                                 {
-                                    logoImage = Image.FromFile(bottomLeftImagepath);
+                                    logoImage = Image.FromFile(Path.GetFullPath(bottomLeftImagepath));
                                     graphics.DrawImage(logoImage, ((image.Width - logoImage.Width + 480) / 2), ((image.Width - logoImage.Width - 480) / 2) + 130, logoImage.Height, logoImage.Width);
                                 }
 
@@ -1439,7 +1439,7 @@ namespace QrDisplay.Class
                                 {
                                     backgroundpath = Transaction.resource_folder + @"formats\20\1.jpg";
                                 }
-                                image = Image.FromFile(backgroundpath);
+                                image = Image.FromFile(Path.GetFullPath(backgroundpath));
 
                                 // Portrait backgrounds come from formats\20 and are stretched to
                                 // 480x800.
@@ -1448,7 +1448,7 @@ namespace QrDisplay.Class
 
                                 if (File.Exists(Transaction.resource_folder + @"logo.png"))
                                 {
-                                    invoiceImage = Image.FromFile(Transaction.resource_folder + @"logo.png");
+                                    invoiceImage = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + @"logo.png"));
                                 }
                                 graphics = Graphics.FromImage(image);
                                 // Fixed position (60, 45) in the portrait frame. Nothing here
@@ -1647,21 +1647,21 @@ namespace QrDisplay.Class
                                     {
                                         backgroundpath = Transaction.resource_folder + @"tp310\480x800pixel.png";
                                     }
-                                    image = Image.FromFile(backgroundpath);
+                                    image = Image.FromFile(Path.GetFullPath(backgroundpath));
 
                                     image = new Bitmap(image, new Size(800, 480));
                                     qrImage = barcodeBitmap;
 
                                     if (File.Exists(Transaction.resource_folder + @"logo.png"))
                                     {
-                                        invoiceImage = Image.FromFile(Transaction.resource_folder + @"logo.png");
+                                        invoiceImage = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + @"logo.png"));
                                     }
                                     graphics = Graphics.FromImage(image);
                                     graphics.DrawImage(qrImage, ((image.Width - qrImage.Width + 480) / 2), ((image.Width - qrImage.Width - 480) / 2) + 130, qrImage.Height, qrImage.Width);
                                     var bottomLeftImagepath = Transaction.resource_folder + "customlogo.png";
                                     if (File.Exists(bottomLeftImagepath))
                                     {
-                                        logoImage = Image.FromFile(bottomLeftImagepath);
+                                        logoImage = Image.FromFile(Path.GetFullPath(bottomLeftImagepath));
                                         graphics.DrawImage(logoImage, ((image.Width - logoImage.Width + 480) / 2), ((image.Width - logoImage.Width - 480) / 2) + 130, logoImage.Height, logoImage.Width);
                                     }
 
@@ -1814,14 +1814,14 @@ namespace QrDisplay.Class
                                     {
                                         backgroundpath = Transaction.resource_folder + @"formats\20\1.jpg";
                                     }
-                                    image = Image.FromFile(backgroundpath);
+                                    image = Image.FromFile(Path.GetFullPath(backgroundpath));
 
                                     image = new Bitmap(image, new Size(480, 800));
                                     qrImage = barcodeBitmap;
 
                                     if (File.Exists(Transaction.resource_folder + @"logo.png"))
                                     {
-                                        invoiceImage = Image.FromFile(Transaction.resource_folder + @"logo.png");
+                                        invoiceImage = Image.FromFile(Path.GetFullPath(Transaction.resource_folder + @"logo.png"));
                                     }
                                     graphics = Graphics.FromImage(image);
                                     graphics.DrawImage((Image)bitmapAmt, 60, 45, bitmapAmt.Height, bitmapAmt.Width);

@@ -209,13 +209,13 @@ namespace QrDisplay.Class
                         Bitmap qrBitmap = barcodeWriter.Write(url);
                         // The background file sets the canvas size. Every offset below is relative
                         // to its width.
-                        img = Image.FromFile($"{Transaction.resource_folder}qr_background.png");
+                        img = Image.FromFile(Path.GetFullPath($"{Transaction.resource_folder}qr_background.png"));
                         logo = qrBitmap;
                         // The amount icon is loaded only for a non-zero, non-empty amount. The
                         // centred merge logo below is drawn whatever the amount.
                         if (File.Exists($"{Transaction.resource_folder}merge_logo.png") && amount != "0" && amount.ToString().Trim() != "")
                         {
-                            amountimg = Image.FromFile($"{Transaction.resource_folder}merge_logo.png");
+                            amountimg = Image.FromFile(Path.GetFullPath($"{Transaction.resource_folder}merge_logo.png"));
                         }
                         graph = Graphics.FromImage(img);
                         // Centres the 280-pixel code horizontally and pushes it down by 160
@@ -227,7 +227,7 @@ namespace QrDisplay.Class
                         string logofilepath = $"{Transaction.resource_folder}merge_logo.png";
                         if (File.Exists(logofilepath))
                         {
-                            amountlogo = Image.FromFile(logofilepath);
+                            amountlogo = Image.FromFile(Path.GetFullPath(logofilepath));
                             // The logo is centred on the same point as the code, and the level H
                             // error correction absorbs the covered modules.
                             graph.DrawImage(amountlogo, (img.Width - amountlogo.Width) / 2, ((img.Width - amountlogo.Width) / 2) + 160, amountlogo.Height, amountlogo.Width);
@@ -278,7 +278,7 @@ namespace QrDisplay.Class
                             try
                             {
                                 // The from argument picks which of the three kiosk forms shows the
-                                // preview. Any other value shows none.
+                                // preview. Any other value shows it on the main window.
                                 if (from.ToString().Trim().ToLower() == "transaction")
                                 {
                                     Global.busy21.pictureBox1.Invoke(new Action(wifiimage.transactionimageload240x320));
@@ -290,6 +290,10 @@ namespace QrDisplay.Class
                                 else if (from.ToString().Trim().ToLower() == "petpooja")
                                 {
                                     Global.petPooja.pictureBox1.Invoke(new Action(wifiimage.petpoojaimageload240x320));
+                                }
+                                else
+                                {
+                                    Global.mainform.pictureBox1.Invoke(new Action(wifiimage.imageload));
                                 }
                                 try
                                 {
@@ -730,7 +734,7 @@ namespace QrDisplay.Class
                                     }
                                     #endregion
                                 }
-                                else if (Global.f.displayType.Trim().ToLower() == "Console" || (Global.f.displayType.Trim().ToLower() == "Rasi240x320"))
+                                else if (Global.f.displayType.Trim().ToLower() == "console" || (Global.f.displayType.Trim().ToLower() == "rasi240x320"))
                                 {
                                     #region "Display Image in Console and Rasi Device"
                                     try
@@ -1058,6 +1062,10 @@ namespace QrDisplay.Class
                                 {
                                     Global.petPooja.pictureBox1.Invoke(new Action(wifiimage.petpoojaimageload320x240));
                                 }
+                                else
+                                {
+                                    Global.mainform.pictureBox1.Invoke(new Action(wifiimage.imageload));
+                                }
                                 try
                                 {
                                     preImage = wifiimage.resized;
@@ -1147,14 +1155,14 @@ namespace QrDisplay.Class
                             }
 
 
-                            img = Image.FromFile(logofilepath);
+                            img = Image.FromFile(Path.GetFullPath(logofilepath));
                             // The background is stretched to exactly 800x480, so the layout
                             // offsets below are fixed.
                             img = new Bitmap(img, new Size(800, 480));
                             logo = qrBitmap;
                             if (File.Exists($"{Transaction.resource_folder}merge_logo.png"))
                             {
-                                amountimg = Image.FromFile($"{Transaction.resource_folder}merge_logo.png");
+                                amountimg = Image.FromFile(Path.GetFullPath($"{Transaction.resource_folder}merge_logo.png"));
                             }
                             graph = Graphics.FromImage(img);
                             // x = (800 - 280 + 480)/2 = 500 and y = (800 - 280 - 480)/2 + 130 =
@@ -1163,7 +1171,7 @@ namespace QrDisplay.Class
                             string logofilepath1 = Transaction.resource_folder + "merge_logo.png";
                             if (File.Exists(logofilepath1))
                             {
-                                amountlogo = Image.FromFile(logofilepath1);
+                                amountlogo = Image.FromFile(Path.GetFullPath(logofilepath1));
                                 graph.DrawImage(amountlogo, (img.Width - amountlogo.Width + 480) / 2, ((img.Width - amountlogo.Width - 480) / 2) + 130, amountlogo.Height, amountlogo.Width);
                             }
                             #endregion
@@ -1417,12 +1425,12 @@ namespace QrDisplay.Class
                             {
                                 logofilepath = Transaction.resource_folder + "\\img\\1.jpg";
                             }
-                            img = Image.FromFile(logofilepath);
+                            img = Image.FromFile(Path.GetFullPath(logofilepath));
                             img = new Bitmap(img, new Size(480, 800));
                             logo = qrBitmap;
                             if (File.Exists($"{Transaction.resource_folder}merge_logo.png"))
                             {
-                                amountimg = Image.FromFile($"{Transaction.resource_folder}merge_logo.png");
+                                amountimg = Image.FromFile(Path.GetFullPath($"{Transaction.resource_folder}merge_logo.png"));
                             }
                             graph = Graphics.FromImage(img);
                             // Fixed placement of the 200x200 code at (60, 45) on the 480x800
@@ -1650,19 +1658,19 @@ namespace QrDisplay.Class
                                 {
                                     logofilepath = Transaction.resource_folder + "\\img\\test.jpg";
                                 }
-                                img = Image.FromFile(logofilepath);
+                                img = Image.FromFile(Path.GetFullPath(logofilepath));
                                 img = new Bitmap(img, new Size(800, 480));
                                 logo = qrBitmap;
                                 if (File.Exists($"{Transaction.resource_folder}merge_logo.png"))
                                 {
-                                    amountimg = Image.FromFile($"{Transaction.resource_folder}merge_logo.png");
+                                    amountimg = Image.FromFile(Path.GetFullPath($"{Transaction.resource_folder}merge_logo.png"));
                                 }
                                 graph = Graphics.FromImage(img);
                                 graph.DrawImage(logo, (img.Width - logo.Width + 480) / 2, ((img.Width - logo.Width - 480) / 2) + 130, logo.Height, logo.Width);
                                 string logofilepath1 = Transaction.resource_folder + "merge_logo.png";
                                 if (File.Exists(logofilepath1))
                                 {
-                                    amountlogo = Image.FromFile(logofilepath1);
+                                    amountlogo = Image.FromFile(Path.GetFullPath(logofilepath1));
                                     graph.DrawImage(amountlogo, (img.Width - amountlogo.Width + 480) / 2, ((img.Width - amountlogo.Width - 480) / 2) + 130, amountlogo.Height, amountlogo.Width);
                                 }
                                 #endregion
@@ -1853,12 +1861,12 @@ namespace QrDisplay.Class
                                 {
                                     logofilepath = Transaction.resource_folder + "\\img\\1.jpg";
                                 }
-                                img = Image.FromFile(logofilepath);
+                                img = Image.FromFile(Path.GetFullPath(logofilepath));
                                 img = new Bitmap(img, new Size(480, 800));
                                 logo = qrBitmap;
                                 if (File.Exists($"{Transaction.resource_folder}merge_logo.png"))
                                 {
-                                    amountimg = Image.FromFile($"{Transaction.resource_folder}merge_logo.png");
+                                    amountimg = Image.FromFile(Path.GetFullPath($"{Transaction.resource_folder}merge_logo.png"));
                                 }
                                 graph = Graphics.FromImage(img);
                                 graph.DrawImage(transparentBitmap, 60, 45, transparentBitmap.Height, transparentBitmap.Width);

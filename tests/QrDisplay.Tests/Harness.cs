@@ -83,6 +83,8 @@ namespace QrDisplay.Tests
         {
             var start = new ProcessStartInfo("mono", "QrDisplay.exe") { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            // So Mono's SerialPort opens a PtyPair's device (ptymodem.c).
+            start.EnvironmentVariables["LD_PRELOAD"] = Path.Combine(Dir, "libptymodem.so");
             process = Process.Start(start);
             process.OutputDataReceived += (o, e) => { lock (Output) { Output.AppendLine(e.Data); } };
             process.ErrorDataReceived += (o, e) => { lock (Output) { Output.AppendLine(e.Data); } };
