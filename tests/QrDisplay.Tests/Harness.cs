@@ -106,6 +106,8 @@ namespace QrDisplay.Tests
         {
             var start = new ProcessStartInfo("mono", "QrDisplay.exe") { WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            // So Mono's SerialPort opens a PtyPair's device (ptymodem.c).
+            start.EnvironmentVariables["LD_PRELOAD"] = Path.Combine(Dir, "libptymodem.so");
             foreach (var variable in Env)
             {
                 start.EnvironmentVariables[variable.Key] = variable.Value;
