@@ -32,7 +32,8 @@ namespace QrDisplay
             return connection;
         }
 
-        internal static DataTable Query(string sql, params object[] values)
+        /// <summary>Runs the SQL with its values as the parameters @p0, @p1 ...</summary>
+        private static T Run<T>(string sql, object[] values, Func<SQLiteCommand, T> run)
         {
             lock (dbLock)
             {
@@ -43,27 +44,24 @@ namespace QrDisplay
                     {
                         command.Parameters.AddWithValue("@p" + i, values[i]);
                     }
-                    var table = new DataTable();
-                    new SQLiteDataAdapter(command).Fill(table);
-                    return table;
+                    return run(command);
                 }
             }
         }
 
+        internal static DataTable Query(string sql, params object[] values)
+        {
+            return Run(sql, values, command =>
+            {
+                var table = new DataTable();
+                new SQLiteDataAdapter(command).Fill(table);
+                return table;
+            });
+        }
+
         public static int Execute(string sql, params object[] values)
         {
-            lock (dbLock)
-            {
-                using (var connection = Open())
-                using (var command = new SQLiteCommand(sql, connection))
-                {
-                    for (int i = 0; i < values.Length; i++)
-                    {
-                        command.Parameters.AddWithValue("@p" + i, values[i]);
-                    }
-                    return command.ExecuteNonQuery();
-                }
-            }
+            return Run(sql, values, command => command.ExecuteNonQuery());
         }
 
         /// <summary>Runs a query, or gives all rows of a table named alone; null when it fails.</summary>
