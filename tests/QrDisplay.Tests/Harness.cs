@@ -281,4 +281,52 @@ namespace QrDisplay.Tests
             Stop();
         }
     }
+
+    /// <summary>
+    /// Puts an espeak-ng that records its voice, pitch, speed, volume and text (then hands on to the real
+    /// one) and a sound player that keeps what it is given first on the PATH of the programs the
+    /// test starts.
+    /// </summary>
+    sealed class Speaker : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "qrdisplay-speaker-" + Guid.NewGuid().ToString("N"));
+        private readonly string path = Environment.GetEnvironmentVariable("PATH");
+
+        public Speaker()
+        {
+            Directory.CreateDirectory(dir);
+            string espeak = new[] { "/usr/bin/espeak-ng", "/usr/local/bin/espeak-ng" }.First(File.Exists);
+            Script("espeak-ng", "for a in \"$@\"; do case \"$prev\" in -v) v=$a;; -p) p=$a;; -s) s=$a;; -a) g=$a;; -f) t=$(cat \"$a\");; esac; prev=$a; done\n"
+                + "printf '%s|%s|%s|%s|%s\\n' \"$v\" \"$p\" \"$s\" \"$g\" \"$t\" >> \"$(dirname \"$0\")/spoken\"\nexec " + espeak + " \"$@\"\n");
+            Script("paplay", "for a in \"$@\"; do last=$a; done\ncp \"$last\" \"$(dirname \"$0\")/played-$(date +%s%N).wav\"\n");
+            Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+        }
+
+        private void Script(string name, string body)
+        {
+            string file = Path.Combine(dir, name);
+            File.WriteAllText(file, "#!/bin/sh\n" + body);
+            Process.Start("chmod", "+x " + file).WaitForExit();
+        }
+
+        public (string Voice, string Pitch, string Speed, string Volume, string Text)[] Spoken
+        {
+            get
+            {
+                string file = Path.Combine(dir, "spoken");
+                return File.Exists(file) ? File.ReadAllLines(file).Select(l => l.Split('|')).Select(f => (f[0], f[1], f[2], f[3], f[4])).ToArray() : new (string, string, string, string, string)[0];
+            }
+        }
+
+        public string[] Played
+        {
+            get { return Directory.GetFiles(dir, "played-*.wav").OrderBy(f => f).ToArray(); }
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+            try { Directory.Delete(dir, true); } catch { }
+        }
+    }
 }

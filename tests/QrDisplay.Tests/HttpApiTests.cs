@@ -10,20 +10,22 @@ namespace QrDisplay.Tests
     /// <summary>
     /// The local HTTP API (MyHandler on 127.0.0.1:8081) of the running program: the payment QR
     /// routes, the screens' routes, the look-ups in the database and the error answers. The
-    /// screens are seen through what they speak: espeak-ng is wrapped to note each text.
+    /// screens are seen through what they speak (Speaker).
     /// </summary>
-    public class HttpApiTests
+    public class HttpApiTests : IDisposable
     {
+        private readonly Speaker speaker = new Speaker();
+
+        public void Dispose()
+        {
+            speaker.Dispose();
+        }
+
         private const string QrTemplate = "upi://pay?pa=vpa&am={amount}&tr={invoiceid}";
 
         private static RunningApp StartApp(string qrApiUrl = "http://127.0.0.1:1/")
         {
             var app = new RunningApp(new Dictionary<string, string> { { "DisplayType.txt", "wifi" } });
-            string bin = Path.Combine(app.Dir, "fakebin");
-            Directory.CreateDirectory(bin);
-            File.WriteAllText(Path.Combine(bin, "espeak-ng"), "#!/bin/sh\nfor a; do [ \"$prev\" = -f ] && { cat \"$a\"; echo; } >> \"" + Path.Combine(app.Dir, "spoken.txt") + "\"; prev=$a; done\nexec /usr/bin/espeak-ng \"$@\"\n");
-            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "espeak-ng")).WaitForExit();
-            app.Env["PATH"] = bin + ":" + Environment.GetEnvironmentVariable("PATH");
             app.Sql("insert into config values (@p0, 'shop@bank', '&mn=INV', 'upi://pay?pa=shop@bank', 'POS9', 'MID1', 'TOKEN1', @p1)", QrTemplate, qrApiUrl + "qr?amt={amount}&vpa={vpa}&tid={terminalid}&oid={POS_ID}");
             return app.Start();
         }
@@ -33,9 +35,9 @@ namespace QrDisplay.Tests
             return JsonConvert.DeserializeObject<Dictionary<string, string>>(RunningApp.Get(pathAndQuery));
         }
 
-        private static bool Spoke(RunningApp app, string text)
+        private bool Spoke(RunningApp app, string text)
         {
-            return Wait.Until(() => app.Read("spoken.txt").Contains(text), 10000);
+            return Wait.Until(() => speaker.Spoken.Any(spoken => spoken.Text.Contains(text)), 10000);
         }
 
         [Fact]
