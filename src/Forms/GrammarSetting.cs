@@ -26,19 +26,19 @@ namespace QrDisplay.Forms
             try
             {
                 // The patterns are stored in the executable's folder, not in a per-user location.
-                string txt = File.ReadAllText(Application.StartupPath + @"\grammar-success.txt");
+                string txt = File.ReadAllText(Application.StartupPath + @"\successgrammar.txt");
                 textBox1.Text = txt;
             }
             catch { }
             try
             {
-                string txt = File.ReadAllText(Application.StartupPath + @"\grammar-fail.txt");
+                string txt = File.ReadAllText(Application.StartupPath + @"\failgrammar.txt");
                 textBox2.Text = txt;
             }
             catch { }
             try
             {
-                string txt = File.ReadAllText(Application.StartupPath + @"\grammar-hold.txt");
+                string txt = File.ReadAllText(Application.StartupPath + @"\pendinggrammar.txt");
                 textBox3.Text = txt;
             }
             catch { }
@@ -69,11 +69,11 @@ namespace QrDisplay.Forms
                 // The text is stored exactly as typed, without trimming, while the Test buttons
                 // trim it before use. File.WriteAllText replaces the whole file and creates it if
                 // it does not exist.
-                File.WriteAllText(Application.StartupPath + @"\grammar-success.txt", textBox1.Text.ToString());
-                File.WriteAllText(Application.StartupPath + @"\grammar-fail.txt", textBox2.Text.ToString());
-                // The Pending box is stored in grammar-hold.txt, the same file Load reads back
+                File.WriteAllText(Application.StartupPath + @"\successgrammar.txt", textBox1.Text.ToString());
+                File.WriteAllText(Application.StartupPath + @"\failgrammar.txt", textBox2.Text.ToString());
+                // The Pending box is stored in pendinggrammar.txt, the same file Load reads back
                 // into textBox3, so the two file names must stay matched.
-                File.WriteAllText(Application.StartupPath + @"\grammar-hold.txt", textBox3.Text.ToString());
+                File.WriteAllText(Application.StartupPath + @"\pendinggrammar.txt", textBox3.Text.ToString());
                 // Global.f must already be set. If it is null, the exception is thrown after all
                 // three files have been written, and the catch below reports it.
                 Global.f.successgrammar = textBox1.Text.ToString();
@@ -109,12 +109,12 @@ namespace QrDisplay.Forms
                         // kept after the handler returns.
                         GrammarService gm = new GrammarService();
                         // Both the sample and the pattern are trimmed before RegexCheck runs. The
-                        // result is then cut at every literal comma into positional fields. Each
-                        // field is known only by its position, so a value that contains a comma
-                        // moves every later field up one index, and the labels below then show the
-                        // wrong data. An empty result still splits into one empty element, so
-                        // every field shows blank.
-                        string[] split = Regex.Split(gm.RegexCheck(textBox4.Text.ToString().Trim(), textBox1.Text.ToString().Trim()).ToString(), ",");
+                        // result is then cut at every ';', the separator RegexCheck joins its
+                        // fields with, into positional fields. Each field is known only by its
+                        // position, so a value that contains a ';' moves every later field up one
+                        // index, and the labels below then show the wrong data. An empty result still
+                        // splits into one empty element, so every field shows blank.
+                        string[] split = Regex.Split(gm.RegexCheck(textBox4.Text.ToString().Trim(), textBox1.Text.ToString().Trim()).ToString(), ";");
                         StringBuilder build = new StringBuilder();
                         build.Append("resultService=");
                         try
@@ -446,9 +446,9 @@ namespace QrDisplay.Forms
                     if (textBox4.Text.ToString().Trim() != string.Empty)
                     {
                         GrammarService gm = new GrammarService();
-                        // Same trimming and comma split as the Success test, so a comma inside a
+                        // Same trimming and ';' split as the Success test, so a ';' inside a
                         // value shifts the later fields here in the same way.
-                        string[] split = Regex.Split(gm.RegexCheck(textBox4.Text.ToString().Trim(), textBox2.Text.ToString().Trim()).ToString(), ",");
+                        string[] split = Regex.Split(gm.RegexCheck(textBox4.Text.ToString().Trim(), textBox2.Text.ToString().Trim()).ToString(), ";");
                         StringBuilder build = new StringBuilder();
                         build.Append("resultService=");
                         try
@@ -751,7 +751,7 @@ namespace QrDisplay.Forms
 
         /// <summary>
         /// Same steps as button3_Click, but with the Pending pattern from textBox3, which is saved
-        /// to grammar-hold.txt.
+        /// to pendinggrammar.txt.
         /// </summary>
         private void button5_Click(object sender, EventArgs e)
         {
@@ -762,9 +762,9 @@ namespace QrDisplay.Forms
                     if (textBox4.Text.ToString().Trim() != string.Empty)
                     {
                         GrammarService gm = new GrammarService();
-                        // Same trimming and comma split as the other two test handlers. Any result
+                        // Same trimming and ';' split as the other two test handlers. Any result
                         // shorter than 29 parts leaves the trailing fields blank.
-                        string[] split = Regex.Split(gm.RegexCheck(textBox4.Text.ToString().Trim(), textBox3.Text.ToString().Trim()).ToString(), ",");
+                        string[] split = Regex.Split(gm.RegexCheck(textBox4.Text.ToString().Trim(), textBox3.Text.ToString().Trim()).ToString(), ";");
                         StringBuilder build = new StringBuilder();
                         build.Append("resultService=");
                         try
