@@ -344,9 +344,9 @@ namespace QrDisplay.Class
                             {
                                 tempdata = data;
 
-                                // The first run of digits in the reply is returned in the form
-                                // VolumeControl reads, so "VOL=7" gives "cur-vol=7". A reply with
-                                // a "v" but no digits ends the wait with the command echo instead.
+                                // The first run of digits in the reply is returned, so "VOL=7"
+                                // gives "7". A reply with a "v" but no digits ends the wait with
+                                // the command echo instead.
                                 if (data.ToLower().ToString().Trim().Contains("v"))
                                 {
                                     string pattern = @"\d+";
@@ -385,7 +385,7 @@ namespace QrDisplay.Class
 
                                             }
                                         }
-                                        return "cur-vol=" + m.Value;
+                                        return m.Value.ToString();
                                     }
                                     else
                                     {
@@ -626,7 +626,7 @@ namespace QrDisplay.Class
 
                                             }
                                         }
-                                        return "cur-vol=" + m.Value;
+                                        return m.Value.ToString();
                                     }
                                     else
                                     {

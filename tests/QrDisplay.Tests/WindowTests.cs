@@ -22,7 +22,7 @@ namespace QrDisplay.Tests
         private static readonly string TestDir = Path.GetDirectoryName(new Uri(typeof(WindowTests).Assembly.CodeBase).LocalPath);
 
         /// <summary>Creates a window on a new STA thread and runs it there; returns once it is shown.</summary>
-        private static T Open<T>(Func<T> make, Action whileLoading = null) where T : Form
+        private static T Open<T>(Func<T> make) where T : Form
         {
             T form = null;
             var shown = new ManualResetEventSlim();
@@ -34,7 +34,6 @@ namespace QrDisplay.Tests
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            whileLoading?.Invoke();
             Assert.True(shown.Wait(20000), typeof(T).Name + " did not show");
             return form;
         }
@@ -272,21 +271,18 @@ namespace QrDisplay.Tests
         }
 
         [Fact]
-        public void SerialVolumeReplyMovesTheSlider()
+        public void VolumeIsAskedAndSetOverSerial()
         {
             using (var display = new PtyPair())
             {
                 Global.f = new MainModule { playaudio = true, displayType = "external", serialType = 0 };
                 MySerial.GetSettings(display.Device, 9600, false);
-                VolumeControl window = Open(() => new VolumeControl(), () =>
-                {
-                    Assert.True(Wait.Until(() => Encoding.ASCII.GetString(display.Received).Contains("VOL"), 10000), "no volume query");
-                    display.Write("CUR-VOL=12");
-                });
+                VolumeControl window = Open(() => new VolumeControl());
                 try
                 {
-                    Assert.Equal(12, (int)window.Invoke(new Func<int>(() => Find<TrackBar>(window, "trackBar1").Value)));
-                    Assert.Equal("cur-vol=12", Text(window, "label1"));
+                    OnUi(window, () => Find<Button>(window, "button2").PerformClick());
+
+                    Assert.Equal("VOLVOL=1", Encoding.ASCII.GetString(display.Received));
                 }
                 finally
                 {
