@@ -146,7 +146,7 @@ namespace QrDisplay.Tests
                 {
                     OnUi(pos, pos.Close);
                     RemovePosFiles();
-                    Directory.Delete(dir, true);
+                    try { Directory.Delete(dir, true); } catch (IOException) { }
                 }
             }
         }
@@ -181,7 +181,7 @@ namespace QrDisplay.Tests
                 {
                     OnUi(pos, pos.Close);
                     RemovePosFiles();
-                    Directory.Delete(dir, true);
+                    try { Directory.Delete(dir, true); } catch (IOException) { }
                 }
             }
         }
