@@ -46,7 +46,7 @@ namespace QrDisplay
             var windows = new ToolStripMenuItem("Windows");
             windows.DropDownItems.Add("Busy21Cash POS plugin", null, (o, a) => { Global.busy21Cash = new Busy21Cash(); Global.busy21Cash.Show(); });
             windows.DropDownItems.Add("Grammar", null, (o, a) => new GrammarSetting().Show());
-            windows.DropDownItems.Add("Volume", null, (o, a) => new VolumeControl().Show());
+            windows.DropDownItems.Add("Volume", null, (o, a) => { var volume = new VolumeControl(); if (!volume.IsDisposed) volume.Show(); });
             windows.DropDownItems.Add("Machine code", null, (o, a) => new GetSerial().Show());
             windows.DropDownItems.Add("Cloud settings", null, (o, a) => new CloudSetting().ShowDialog());
             windows.DropDownItems.Add("VPA settings", null, (o, a) => new VPASettings().ShowDialog());
