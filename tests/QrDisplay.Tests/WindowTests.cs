@@ -124,8 +124,8 @@ namespace QrDisplay.Tests
             }
         }
 
-        [Fact]
-        public void PosAmountOnItsPortBringsUpTheQrScreen()
+        /// <summary>The POS window started on a pty, its display a loopback listener, with its database and art.</summary>
+        private static void WithPos(Action<PtyPair, Listener, Busy21Cash> test)
         {
             using (var port = new PtyPair())
             using (var display = new Listener())
@@ -135,12 +135,7 @@ namespace QrDisplay.Tests
                 Busy21Cash pos = StartPos(port.Device);
                 try
                 {
-                    port.Write("TOTAL 125.50");
-
-                    Assert.True(Wait.Until(() => display.Requests.Any(r => r.Url.EndsWith("/wifi_throughput/"))), "no QR screen on the display");
-                    string qr = DecodeQr(display.Requests.First(r => r.Url.EndsWith("/wifi_throughput/")).Body);
-                    Assert.StartsWith("upi://pay?pa=shop@upi&pn=Shop&am=125.50&tr=", qr);
-                    Assert.Equal("125.50", Text(pos, "textBox2"));
+                    test(port, display, pos);
                 }
                 finally
                 {
@@ -152,38 +147,39 @@ namespace QrDisplay.Tests
         }
 
         [Fact]
+        public void PosAmountOnItsPortBringsUpTheQrScreen()
+        {
+            WithPos((port, display, pos) =>
+            {
+                port.Write("TOTAL 125.50");
+
+                Assert.True(Wait.Until(() => display.Requests.Any(r => r.Url.EndsWith("/wifi_throughput/"))), "no QR screen on the display");
+                string qr = DecodeQr(display.Requests.First(r => r.Url.EndsWith("/wifi_throughput/")).Body);
+                Assert.StartsWith("upi://pay?pa=shop@upi&pn=Shop&am=125.50&tr=", qr);
+                Assert.Equal("125.50", Text(pos, "textBox2"));
+            });
+        }
+
+        [Fact]
         public void PosTextRules_WelcomeAndEachRoundUp()
         {
-            using (var port = new PtyPair())
-            using (var display = new Listener())
+            WithPos((port, display, pos) =>
             {
-                Global.f = PosSettings(display);
-                string dir = PosDatabaseAndArt();
-                Busy21Cash pos = StartPos(port.Device);
-                try
-                {
-                    port.Write("TOTAL 12.25");
-                    Assert.True(Wait.Until(() => Text(pos, "textBox5") == "12.25"), "amount kept as sent: " + Text(pos, "textBox5"));
-                    port.Write("WELCOME");
-                    Assert.True(Wait.Until(() => Text(pos, "textBox6") == "0" && Text(pos, "textBox5") == "0.00"), "welcome: " + Text(pos, "textBox6"));
+                port.Write("TOTAL 12.25");
+                Assert.True(Wait.Until(() => Text(pos, "textBox5") == "12.25"), "amount kept as sent: " + Text(pos, "textBox5"));
+                port.Write("WELCOME");
+                Assert.True(Wait.Until(() => Text(pos, "textBox6") == "0" && Text(pos, "textBox5") == "0.00"), "welcome: " + Text(pos, "textBox6"));
 
-                    OnUi(pos, () => Find<CheckBox>(pos, "checkBox2").Checked = true);
-                    foreach (var rule in new[] { ("Round", "12.5", "13"), ("Round to Even", "12.5", "12"), ("Floor", "12.75", "12"), ("Ceiling", "12.25", "13") })
-                    {
-                        Global.f.rounduptype = rule.Item1;
-                        port.Write("TOTAL " + rule.Item2);
-                        Assert.True(Wait.Until(() => Text(pos, "textBox5") == rule.Item3, 5000), rule.Item1 + ": " + Text(pos, "textBox5"));
-                        port.Write("WELCOME");
-                        Assert.True(Wait.Until(() => Text(pos, "textBox5") == "0.00", 5000));
-                    }
-                }
-                finally
+                OnUi(pos, () => Find<CheckBox>(pos, "checkBox2").Checked = true);
+                foreach (var rule in new[] { ("Round", "12.5", "13"), ("Round to Even", "12.5", "12"), ("Floor", "12.75", "12"), ("Ceiling", "12.25", "13") })
                 {
-                    OnUi(pos, pos.Close);
-                    RemovePosFiles();
-                    try { Directory.Delete(dir, true); } catch (IOException) { }
+                    Global.f.rounduptype = rule.Item1;
+                    port.Write("TOTAL " + rule.Item2);
+                    Assert.True(Wait.Until(() => Text(pos, "textBox5") == rule.Item3, 5000), rule.Item1 + ": " + Text(pos, "textBox5"));
+                    port.Write("WELCOME");
+                    Assert.True(Wait.Until(() => Text(pos, "textBox5") == "0.00", 5000));
                 }
-            }
+            });
         }
 
         [Fact]
