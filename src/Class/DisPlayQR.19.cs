@@ -26,7 +26,8 @@ namespace QrDisplay.Class
 
         public Func<string, bool> checktype { get { return IsImage; } }
 
-        private void ShowOn(PictureBox pictureBox) { pictureBox.Image = resized; }
+        // Shows what was sent: the resized picture, or else the compressed bytes' picture.
+        private void ShowOn(PictureBox pictureBox) { pictureBox.Image = resized ?? (compressedImageBytes == null ? null : Image.FromStream(new MemoryStream(compressedImageBytes))); }
 
         public void imageload() { ShowOn(Global.mainform.pictureBox1); }
         public void imageload1() { ShowOn(Global.mainform.pictureBox1); }

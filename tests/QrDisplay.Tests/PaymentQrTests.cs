@@ -42,7 +42,7 @@ namespace QrDisplay.Tests
         }
 
         [Fact]
-        public void DisplayTypesOfDisPlayQRCodeGetItsOwnOutput()
+        public async System.Threading.Tasks.Task DisplayTypesOfDisPlayQRCodeGetItsOwnOutput()
         {
             // rgb is one of DisPlayQRCode's (.7) types: the display draws the QR itself from a
             // text line, where DisplayQRAsync (.5) would send a picture.
@@ -53,6 +53,29 @@ namespace QrDisplay.Tests
 
                 Assert.True(Wait.Until(() => Encoding.ASCII.GetString(pty.Received).Contains("\n")));
                 Assert.Matches("^QRDATA=" + Regex.Escape(Qr) + "#.125.50#\n$", Encoding.ASCII.GetString(pty.Received));
+            }
+
+            // Three picture displays: the main window shows the picture each sends (two Wi-Fi
+            // uploads, one serial header); two of them draw over Resources/img and img1.
+            using (new OtherPiecesWindow())
+            using (var listener = new Listener())
+            using (var pty = new PtyPair())
+            {
+                Transaction.resource_folder = Path.GetDirectoryName(new Uri(typeof(PaymentQrTests).Assembly.CodeBase).LocalPath) + "/Resources/";
+                Global.f.wifijpgApi = Global.f.wifijpgApi1 = listener.Url;
+                Global.f.serialType = 0;
+                MySerial.GetSettings(pty.Device, 9600, false);
+                foreach (string displayType in new[] { "hqrdpg-portraitrgb16dclk", "portraitrgb16dclk7inch", "textendmqtt" })
+                {
+                    Global.f.displayType = displayType;
+                    OtherPiecesWindow.OnUi(() => Global.mainform.pictureBox1.Image = null);
+
+                    await new DisPlayQR().GenerateTransactionAsync("125.50", "O1", "O1", "O1", "O1", false, Qr, "", "");
+
+                    Assert.Equal(Qr, new ZXing.BarcodeReader().Decode(OtherPiecesWindow.OnUi(() => new System.Drawing.Bitmap(Global.mainform.pictureBox1.Image)))?.Text);
+                }
+                Assert.Equal(2, listener.Requests.Count(r => r.Url.EndsWith("/upload")));
+                Assert.StartsWith("QR=", Encoding.ASCII.GetString(pty.Received));
             }
         }
 
