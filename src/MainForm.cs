@@ -106,6 +106,7 @@ namespace QrDisplay
             }
             if (Global.f.advertisementTime > 0)
             {
+                Global.f.checkqrload = Global.f.checkadflag = true;
                 new DisPlayQR().startAd();
             }
         }

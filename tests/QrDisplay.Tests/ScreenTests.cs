@@ -99,7 +99,9 @@ namespace QrDisplay.Tests
         public void AdvertsCycleWhileIdle()
         {
             using (var display = new Listener())
-            using (var app = new RunningApp(Settings("wifi tft lcd 7-inch", WelcomeSettings(display, "welcometimer.txt", "1", "advertisementtime.txt", "1", "onwelcome.txt", "on", "advertisementqr.txt", "1\n1"))))
+            // sf101_api is an advert display: no screen re-arms the slideshow, so it runs only as
+            // armed at start. It sends only under an image size limit (KB, file "2334").
+            using (var app = new RunningApp(Settings("sf101_api", "2008", display.Url, "2334", "100", "advertisementqr.txt", "1\n1")))
             {
                 // Two pictures in the advertisement list (file "6108"): a third post means the list
                 // came round again.
