@@ -538,9 +538,11 @@ namespace QrDisplay.Forms
                                 DataTable settings = Database.Select("VPA_SETTINGS_QUERY");
                                 if (settings == null || settings.Rows.Count <= 0)
                                 {
-                                    System.Windows.Forms.MessageBox.Show("VPA_SETTINGS_MISSING");
-                                    VPASettings settingsForm = new VPASettings();
-                                    settingsForm.ShowDialog();
+                                    this.Invoke(new Action(() => {
+                                        System.Windows.Forms.MessageBox.Show(this, "VPA_SETTINGS_MISSING");
+                                        VPASettings settingsForm = new VPASettings();
+                                        settingsForm.ShowDialog(this);
+                                    }));
                                     return;
                                 }
                                 string qrTemplate = "";
@@ -581,16 +583,20 @@ namespace QrDisplay.Forms
                                 }
                                 if (string.IsNullOrWhiteSpace(qrTemplate) || string.IsNullOrWhiteSpace(vpa) || string.IsNullOrWhiteSpace(payeeName))
                                 {
-                                    System.Windows.Forms.MessageBox.Show("VPA_DETAILS_MISSING");
-                                    VPASettings settingsForm = new VPASettings();
-                                    settingsForm.ShowDialog();
+                                    this.Invoke(new Action(() => {
+                                        System.Windows.Forms.MessageBox.Show(this, "VPA_DETAILS_MISSING");
+                                        VPASettings settingsForm = new VPASettings();
+                                        settingsForm.ShowDialog(this);
+                                    }));
                                     return;
                                 }
                                 if (string.IsNullOrWhiteSpace(requiredValue))
                                 {
-                                    System.Windows.Forms.MessageBox.Show("REQUIRED_VALUE_MISSING");
-                                    VPASettings settingsForm = new VPASettings();
-                                    settingsForm.ShowDialog();
+                                    this.Invoke(new Action(() => {
+                                        System.Windows.Forms.MessageBox.Show(this, "REQUIRED_VALUE_MISSING");
+                                        VPASettings settingsForm = new VPASettings();
+                                        settingsForm.ShowDialog(this);
+                                    }));
                                     return;
                                 }
                                 string qrString = qrTemplate.ToString();
