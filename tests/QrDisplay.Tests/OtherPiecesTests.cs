@@ -28,6 +28,9 @@ namespace QrDisplay.Tests
                 Program.LoadSettings();
                 Global.mainform = new MainForm();
                 IntPtr handle = Global.mainform.Handle;
+                // The preview's own handle too, as a shown window has: without it Mono runs an
+                // Invoke on it inline, ahead of the BeginInvokes queued before it.
+                handle = Global.mainform.pictureBox1.Handle;
                 ready.Set();
                 Application.Run();
             }) { IsBackground = true };

@@ -76,6 +76,7 @@ namespace QrDisplay.Tests
                 }
                 Assert.Equal(2, listener.Requests.Count(r => r.Url.EndsWith("/upload")));
                 Assert.StartsWith("QR=", Encoding.ASCII.GetString(pty.Received));
+                MySerial.comSerial.Close();
             }
         }
 
