@@ -462,6 +462,16 @@ namespace QrDisplay.Forms
             }
         }
 
+        // The POS loop runs on pool threads: the box and the dialog go to the window's own thread.
+        private void AskForVpaSettings(string message)
+        {
+            this.Invoke(new Action(() => {
+                System.Windows.Forms.MessageBox.Show(this, message);
+                VPASettings settingsForm = new VPASettings();
+                settingsForm.ShowDialog(this);
+            }));
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public async void GenerateImageMethod()
         {
@@ -538,11 +548,7 @@ namespace QrDisplay.Forms
                                 DataTable settings = Database.Select("VPA_SETTINGS_QUERY");
                                 if (settings == null || settings.Rows.Count <= 0)
                                 {
-                                    this.Invoke(new Action(() => {
-                                        System.Windows.Forms.MessageBox.Show(this, "VPA_SETTINGS_MISSING");
-                                        VPASettings settingsForm = new VPASettings();
-                                        settingsForm.ShowDialog(this);
-                                    }));
+                                    AskForVpaSettings("VPA_SETTINGS_MISSING");
                                     return;
                                 }
                                 string qrTemplate = "";
@@ -583,20 +589,12 @@ namespace QrDisplay.Forms
                                 }
                                 if (string.IsNullOrWhiteSpace(qrTemplate) || string.IsNullOrWhiteSpace(vpa) || string.IsNullOrWhiteSpace(payeeName))
                                 {
-                                    this.Invoke(new Action(() => {
-                                        System.Windows.Forms.MessageBox.Show(this, "VPA_DETAILS_MISSING");
-                                        VPASettings settingsForm = new VPASettings();
-                                        settingsForm.ShowDialog(this);
-                                    }));
+                                    AskForVpaSettings("VPA_DETAILS_MISSING");
                                     return;
                                 }
                                 if (string.IsNullOrWhiteSpace(requiredValue))
                                 {
-                                    this.Invoke(new Action(() => {
-                                        System.Windows.Forms.MessageBox.Show(this, "REQUIRED_VALUE_MISSING");
-                                        VPASettings settingsForm = new VPASettings();
-                                        settingsForm.ShowDialog(this);
-                                    }));
+                                    AskForVpaSettings("REQUIRED_VALUE_MISSING");
                                     return;
                                 }
                                 string qrString = qrTemplate.ToString();
