@@ -622,7 +622,7 @@ namespace QrDisplay.Class
 												// This setting is process-wide. Once an https URL is
 												// used here, it changes the protocols for every
 												// later request the app makes.
-												ServicePointManager.SecurityProtocol = (SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
+												ServicePointManager.SecurityProtocol = (SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12);
 											}
 											string text6 = "devicecode=2000&userdata=welcome message";
 											text6 = Regex.Replace(text6, "pos_data=", "", RegexOptions.IgnoreCase);
