@@ -462,7 +462,7 @@ namespace QrDisplay.Forms
             }
         }
 
-        // The POS loop runs on pool threads: the box and the dialog go to the window's own thread.
+        // The POS loop runs on a thread of its own: the box and the dialog go to the window's thread.
         private void AskForVpaSettings(string message)
         {
             this.Invoke(new Action(() => {
@@ -473,7 +473,7 @@ namespace QrDisplay.Forms
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public async void GenerateImageMethod()
+        public void GenerateImageMethod()
         {
             try
             {
@@ -530,15 +530,15 @@ namespace QrDisplay.Forms
                         if (Busy21Cash.welcomeLast == "0" && Busy21Cash.successLast == "0.00")
                         {
                             DisPlayQR successDisplay = new DisPlayQR();
-                            await successDisplay.ShowSuccess(Busy21Cash.amountLastForSuccess, "", "", "", "", "", false, "TXT");
+                            successDisplay.ShowSuccess(Busy21Cash.amountLastForSuccess, "", "", "", "", "", false, "TXT").Wait();
                             Thread.Sleep(3000);
                             DisPlayQR welcomeDisplay = new DisPlayQR();
-                            await welcomeDisplay.WelcomeString(false, "TXT");
+                            welcomeDisplay.WelcomeString(false, "TXT").Wait();
                         }
                         else if (Busy21Cash.successLast == "0" && Busy21Cash.welcomeLast == "0.00")
                         {
                             DisPlayQR successDisplay = new DisPlayQR();
-                            await successDisplay.ShowSuccess(Busy21Cash.amountLastForSuccess, "", "", "", "", "", false, "TXT");
+                            successDisplay.ShowSuccess(Busy21Cash.amountLastForSuccess, "", "", "", "", "", false, "TXT").Wait();
                         }
                         else
                         {
@@ -604,7 +604,7 @@ namespace QrDisplay.Forms
                                 qrString = Regex.Replace(qrString, "AMOUNT_TOKEN", Busy21Cash.amountLast, RegexOptions.IgnoreCase);
                                 qrString = Regex.Replace(qrString, "ORDER_ID_TOKEN", orderId, RegexOptions.IgnoreCase);
                                 DisPlayQR qrDisplay = new DisPlayQR();
-                                await qrDisplay.GenerateTransactionAsync(Busy21Cash.amountLast, orderId, orderId, orderId, orderId, false, qrString, vpa, payeeName, "TXT");
+                                qrDisplay.GenerateTransactionAsync(Busy21Cash.amountLast, orderId, orderId, orderId, orderId, false, qrString, vpa, payeeName, "TXT").Wait();
                                 Busy21Cash.amountLastForSuccess = Busy21Cash.amountLast;
                             }
                         }
@@ -666,6 +666,7 @@ namespace QrDisplay.Forms
                     try
                     {
                         this.comSerial.DataReceived -= new EventHandler<RJCP.IO.Ports.SerialDataReceivedEventArgs>(this.ComSerial_DataReceived);
+                        this.comSerial.Dispose();
                     }
                     catch
                     {
@@ -692,6 +693,7 @@ namespace QrDisplay.Forms
                     try
                     {
                         this.comSerialCore.DataReceived -= new SerialDataReceivedEventHandler(this.ComSerialCore_DataReceived);
+                        this.comSerialCore.Dispose();
                     }
                     catch
                     {

@@ -1,7 +1,9 @@
 // Stand-in for RJCP.IO.Ports (SerialPortStream), written for this project with the members the
 // program calls. Like RJCP on Linux it works on the tty itself rather than through
 // System.IO.Ports: stty sets the line (speed, 8 data bits, raw), a FileStream reads and writes
-// it, and a reader thread raises DataReceived when bytes arrive.
+// it, and a reader thread raises DataReceived when bytes arrive. Reads do not wait (stty min 0
+// time 0; the reader looks again every 10 ms), so once Close lets the port go, the reader ends
+// without taking bytes meant for the port opened next.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -50,7 +52,7 @@ namespace RJCP.IO.Ports
 
         public void Open()
         {
-            string line = baud + " cs" + dataBits + " raw -echo " + (parity == Parity.None ? "-parenb" : parity == Parity.Odd ? "parenb parodd" : "parenb -parodd") + (stopBits == StopBits.One ? " -cstopb" : " cstopb");
+            string line = baud + " cs" + dataBits + " raw -echo min 0 time 0 " + (parity == Parity.None ? "-parenb" : parity == Parity.Odd ? "parenb parodd" : "parenb -parodd") + (stopBits == StopBits.One ? " -cstopb" : " cstopb");
             using (var stty = Process.Start(new ProcessStartInfo("stty", "-F " + port + " " + line) { UseShellExecute = false, RedirectStandardError = true }))
             {
                 string error = stty.StandardError.ReadToEnd();
@@ -71,8 +73,13 @@ namespace RJCP.IO.Ports
             try
             {
                 int count;
-                while ((count = from.Read(buffer, 0, buffer.Length)) > 0)
+                while (stream == from)
                 {
+                    if ((count = from.Read(buffer, 0, buffer.Length)) == 0)
+                    {
+                        Thread.Sleep(10);
+                        continue;
+                    }
                     lock (received)
                     {
                         for (int i = 0; i < count; i++) received.Add(buffer[i]);

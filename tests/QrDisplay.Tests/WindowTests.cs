@@ -151,12 +151,23 @@ namespace QrDisplay.Tests
         {
             WithPos((port, display, pos) =>
             {
+                // Start once more: the port it had is let go, and the new one reads the POS.
+                RJCP.IO.Ports.SerialPortStream first = pos.comSerial;
+                OnUi(pos, () => Find<Button>(pos, "connectBtn").PerformClick());
+                Assert.False(first.IsOpen);
                 port.Write("TOTAL 125.50");
 
                 Assert.True(Wait.Until(() => display.Requests.Any(r => r.Url.EndsWith("/wifi_throughput/"))), "no QR screen on the display");
                 string qr = DecodeQr(display.Requests.First(r => r.Url.EndsWith("/wifi_throughput/")).Body);
                 Assert.StartsWith("upi://pay?pa=shop@upi&pn=Shop&am=125.50&tr=", qr);
                 Assert.Equal("125.50", Text(pos, "textBox2"));
+                // The loop still runs on its own thread, so Status shows it green.
+                int status = (int)pos.Invoke(new Func<int>(() =>
+                {
+                    Find<Button>(pos, "button2").PerformClick();
+                    return ((Bitmap)Find<PictureBox>(pos, "pictureBox2").Image).GetPixel(8, 8).ToArgb();
+                }));
+                Assert.Equal(Color.Green.ToArgb(), status);
             });
         }
 
