@@ -252,15 +252,6 @@ namespace QrDisplay.Class
                                                         Thread.Sleep(1000);
                                                     }
                                                 }
-
-                                                // continue jumps straight to the next image. It
-                                                // skips the 500 ms settle and the advertisementTime1
-                                                // hold further down, so exact-size images in this
-                                                // branch follow each other with no hold between
-                                                // them. checkadflag1 stays raised until the next
-                                                // image's guards run, or until the next poll if this
-                                                // was the last image.
-                                                continue;
                                             }
                                             else
                                             {
@@ -777,11 +768,6 @@ namespace QrDisplay.Class
                                                     largeImage.Dispose();
                                                 }
                                                 catch { }
-                                                // continue moves on to the next image and skips the
-                                                // advertisementTime1 hold at the bottom of the loop
-                                                // body. The only pause after an exact-size image
-                                                // here is the 100 ms after starting the helper.
-                                                continue;
                                             }
                                             else
                                             {
@@ -913,7 +899,7 @@ namespace QrDisplay.Class
                                                 }
                                             }
                                             // This branch has no 500 ms settle; the only wait
-                                            // after a resized image is the hold below.
+                                            // after an image is the hold below.
                                             Global.f.checkadflag1 = false;
                                             if (!Global.f.checkqrload)
                                             {

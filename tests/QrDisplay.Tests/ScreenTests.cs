@@ -115,6 +115,28 @@ namespace QrDisplay.Tests
         }
 
         [Fact]
+        public void ExactSizeAdvertIsHeldItsTimeOnTheSerialDisplay()
+        {
+            using (var pty = new PtyPair())
+            using (var app = new RunningApp(Settings("ttl_new", "displayport.txt", pty.Device + "\n9600\n", "advertisementqr.txt", "1\n3")))
+            {
+                // One picture of the display's own size, sent as its file is: the list shows it
+                // once every 3 s.
+                string ad = Path.Combine(app.Dir, "ad1.png");
+                using (var picture = new System.Drawing.Bitmap(320, 480))
+                {
+                    picture.Save(ad, System.Drawing.Imaging.ImageFormat.Png);
+                }
+                File.WriteAllText(Path.Combine(app.Dir, "6108"), ad);
+                app.Start();
+
+                Assert.True(Wait.Until(() => pty.Received.Length > 0, 15000), "no advert on the display port");
+                Thread.Sleep(2000);
+                Assert.Equal(new FileInfo(ad).Length, pty.Received.Length);
+            }
+        }
+
+        [Fact]
         public void WelcomeReturnsAfterItsTimeOnlyWhenTheScreenAsksForIt()
         {
             // displaystatus.txt "yes" asks the success screen to bring the welcome back after
