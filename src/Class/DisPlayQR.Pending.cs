@@ -826,7 +826,7 @@ namespace QrDisplay.Class
 								}
 							}
 
-
+							resized1.Dispose();
 						}
 						else
 						{
@@ -856,6 +856,7 @@ namespace QrDisplay.Class
 								Open(showMsg);
 								SendByte.Write(Global.f.RGB565(resized1));
 							}
+							resized1.Dispose();
 						}
 					}
 					else if (Global.f.displayType.Trim().ToLower() == "imagehttp")
@@ -1539,8 +1540,8 @@ namespace QrDisplay.Class
 				finally
 				{
 					// The disposals run in finally so the source image and the GDI handles are
-					// freed on every path. The resized bitmaps are not released here because the
-					// picture box and preImage keep them.
+					// freed on every path. The shown bitmaps are not released here because the
+					// picture box and preImage keep them; the encoder's copy is released once sent.
 					try
 					{
 						if (mergedImage != null) mergedImage.Dispose();
