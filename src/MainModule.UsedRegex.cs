@@ -61,8 +61,6 @@ namespace QrDisplay
                             {
                                 catchReturn = "";
                                 catchReturn += " " + regMatch.Groups["number"].Value.Trim();
-                                catchReturn += " " + regMatch.Groups["number"].Value.Trim();
-                                catchReturn += " " + regMatch.Groups["number"].Value.Trim();
                                 catchReturn += " " + regMatch.Groups["dummy"].Value.Trim();
                                 catchReturn += " " + regMatch.Groups["town"].Value.Trim();
 
@@ -70,11 +68,9 @@ namespace QrDisplay
                             }
                             else
                             {
-                                // A failed match has empty groups, so this yields five spaces, not
+                                // A failed match has empty groups, so this yields three spaces, not
                                 // an empty string.
                                 catchReturn = "";
-                                catchReturn += " " + regMatch.Groups["number"].Value.Trim();
-                                catchReturn += " " + regMatch.Groups["number"].Value.Trim();
                                 catchReturn += " " + regMatch.Groups["number"].Value.Trim();
                                 catchReturn += " " + regMatch.Groups["dummy"].Value.Trim();
                                 catchReturn += " " + regMatch.Groups["town"].Value.Trim();
@@ -95,8 +91,6 @@ namespace QrDisplay
                     {
                         catchReturn = "";
                         catchReturn += " " + regMatch.Groups["number"].Value.Trim();
-                        catchReturn += " " + regMatch.Groups["number"].Value.Trim();
-                        catchReturn += " " + regMatch.Groups["number"].Value.Trim();
                         catchReturn += " " + regMatch.Groups["dummy"].Value.Trim();
                         catchReturn += " " + regMatch.Groups["town"].Value.Trim();
 
@@ -107,8 +101,6 @@ namespace QrDisplay
                     {
                         catchReturn = "";
 
-                        catchReturn += " " + regMatch.Groups["number"].Value.Trim();
-                        catchReturn += " " + regMatch.Groups["number"].Value.Trim();
                         catchReturn += " " + regMatch.Groups["number"].Value.Trim();
                         catchReturn += " " + regMatch.Groups["dummy"].Value.Trim();
                         catchReturn += " " + regMatch.Groups["town"].Value.Trim();

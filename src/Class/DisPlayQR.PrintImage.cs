@@ -295,12 +295,12 @@ namespace QrDisplay.Class
                                     if (qrCodeData.ModuleMatrix[x][y].ToString() == "True")
                                     {
 
-                                        // For rows within the frame count, frames are taken from
-                                        // the end of Ani_List. Row 0 picks the last frame, row 1
-                                        // the one before it, and so on.
-                                        if (x >= 0 && x < Funtion.Bot_token.Ani_List.Count)
+                                        // Frames are taken from the end of Ani_List. Row 0 picks
+                                        // the last frame, row 1 the one before it, and so on; a
+                                        // QR with more rows than frames starts again at the last.
+                                        if (x >= 0)
                                         {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 1) - x]);
+                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 1) - x % Funtion.Bot_token.Ani_List.Count]);
                                         }
                                         else if (x >= 11 && x < 22)
                                         {

@@ -397,13 +397,13 @@ namespace QrDisplay.Class
             var filenames = Directory.GetFiles(Path.Combine(Application.StartupPath, "Barcode_Image"), @"*.*");
             if (filenames.Any())
             {
-                // Unlike dp_qr_imageview, counting starts at 1 here. The same two files A__1.png
-                // and A__2.png give count 3, so A__3.png is looked for.
-                int count = 1;
+                // As in dp_qr_imageview, the order's numbered files are counted, so A__1.png and
+                // A__2.png give count 2, and A__2.png is loaded.
+                int count = 0;
                 filenames = Directory.GetFiles(Path.Combine(Application.StartupPath, "Barcode_Image"), @"*.*");
                 foreach (var filename in filenames)
                 {
-                    if (filename.Contains(orderid))
+                    if (Path.GetFileName(filename).StartsWith(orderid + "__"))
                     {
                         string jpg_val = orderid + ".jpg";
                         string png_val = orderid + ".png";
@@ -476,15 +476,14 @@ namespace QrDisplay.Class
             var filenames = Directory.GetFiles(Path.Combine(Application.StartupPath, "Barcode_Image"), @"*.*");
             if (filenames.Any())
             {
-                // Counts files whose path contains orderid, excluding orderid.jpg and orderid.png.
-                // The count is the suffix of the file to load. For example, A__1.png and A__2.png
-                // give count 2, so A__2.png is loaded. This is a substring match, so order "12"
-                // also counts files for "112".
+                // Counts the order's numbered files, orderid__n. The count is the suffix of the
+                // file to load. For example, A__1.png and A__2.png give count 2, so A__2.png is
+                // loaded. Files of order "112" are not counted for "12".
                 int count = 0;
                 filenames = Directory.GetFiles(Path.Combine(Application.StartupPath, "Barcode_Image"), @"*.*");
                 foreach (var filename in filenames)
                 {
-                    if (filename.Contains(orderid))
+                    if (Path.GetFileName(filename).StartsWith(orderid + "__"))
                     {
                         string jpg_val = orderid + ".jpg";
                         string png_val = orderid + ".png";

@@ -77,6 +77,73 @@ namespace QrDisplay.Tests
             Assert.Equal("upi://pay?pa=shop@upi&pn=&tr=ORD6&am=123.45&cu=INR", Decode(shown));
         }
 
+        private static Bitmap Filled(Color color)
+        {
+            var picture = new Bitmap(40, 40);
+            using (Graphics graphics = Graphics.FromImage(picture))
+            {
+                graphics.Clear(color);
+            }
+            return picture;
+        }
+
+        [Fact]
+        public void UpiQrShowsTheOrdersNumberedBarcodeImage()
+        {
+            // The order's one numbered picture, beside two of order ORD77, whose id holds ORD7.
+            // The folder is listed beside the host's exe and read beside QrDisplay.exe: one
+            // folder in the program, two here.
+            string[] folders = { Path.Combine(Application.StartupPath, "Barcode_Image"), Path.Combine(Path.GetDirectoryName(typeof(DisPlayQR).Assembly.Location), "Barcode_Image") };
+            foreach (string folder in folders)
+            {
+                Directory.CreateDirectory(folder);
+                Filled(Color.Red).Save(Path.Combine(folder, "ORD7__1.png"));
+                Filled(Color.Blue).Save(Path.Combine(folder, "ORD77__1.png"));
+                Filled(Color.Blue).Save(Path.Combine(folder, "ORD77__2.png"));
+            }
+            try
+            {
+                foreach (string piece in new[] { "dp_P3_bhar_do_paise", "dp_P3_bhar_do_paise_cashamunt" })
+                {
+                    OtherPiecesWindow.OnUi(() => Global.mainform.pictureBox1.Image = null);
+                    MethodInfo pay = typeof(DisPlayQR).GetMethod(piece, BindingFlags.NonPublic | BindingFlags.Instance);
+
+                    ((Task<string>)pay.Invoke(new DisPlayQR(), new object[] { "12345", "ORD7", "INV7", "MNO7", "QR7", null, "qr", false, "shop@upi" })).Wait(10000);
+
+                    Assert.True(Wait.Until(() => OtherPiecesWindow.OnUi(() => Global.mainform.pictureBox1.Image != null) && Shown().GetPixel(150, 150).ToArgb() == Color.Red.ToArgb(), 5000), piece);
+                }
+            }
+            finally
+            {
+                foreach (string folder in folders)
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
+        }
+
+        [Fact]
+        public void AnimatedQrShowsTheLastFrameFirst()
+        {
+            Funtion.Bot_token.Ani_List = new System.Collections.Generic.List<Image> { Filled(Color.Red), Filled(Color.Blue) };
+            using (var stream = new MemoryStream())
+            {
+                Filled(Color.White).Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                Funtion.Bot_token.Ani_QRcode_Base64 = Convert.ToBase64String(stream.ToArray());
+            }
+            Global.mainform.Enable_Ani_QR = true;
+            try
+            {
+                new DisPlayQR().PrintImageAsync("upi://pay?pa=shop@upi&am=5.00", "500", "ORD9", "INV9", "MNO9", "QR9").Wait(20000);
+
+                Assert.Equal(Color.Blue.ToArgb(), Shown().GetPixel(20, 20).ToArgb());
+            }
+            finally
+            {
+                Global.mainform.Enable_Ani_QR = false;
+            }
+        }
+
         [Fact]
         public void QrPictureOfTheUpiPieceDecodesBackToItsBytes()
         {
@@ -212,7 +279,7 @@ namespace QrDisplay.Tests
             Assert.Equal("\n42\n\n\n\n\n", Global.f.checkRegexFail("FAIL code 42 at shop"));
             string separator = btFy13pd5uf4WC4h18.kgbOBx7BanbFa22Hp9.ol99ukmDA(79156);
             Assert.Equal(btFy13pd5uf4WC4h18.kgbOBx7BanbFa22Hp9.ol99ukmDA(79768) + string.Concat(Enumerable.Repeat(separator, 5)), Global.f.checkRegexBlock("card BLOCKED"));
-            Assert.Equal(" 1 2 3 4 1 2 3 4 1 2 3 4  Pune", Global.f.checkRegexUsed("USED 1 2 3 4 in Pune"));
+            Assert.Equal(" 1 2 3 4  Pune", Global.f.checkRegexUsed("USED 1 2 3 4 in Pune"));
         }
     }
 }
