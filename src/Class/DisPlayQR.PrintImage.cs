@@ -294,66 +294,10 @@ namespace QrDisplay.Class
                                     // list length equals the number of dark modules.
                                     if (qrCodeData.ModuleMatrix[x][y].ToString() == "True")
                                     {
-
                                         // Frames are taken from the end of Ani_List. Row 0 picks
                                         // the last frame, row 1 the one before it, and so on; a
                                         // QR with more rows than frames starts again at the last.
-                                        if (x >= 0)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 1) - x % Funtion.Bot_token.Ani_List.Count]);
-                                        }
-                                        else if (x >= 11 && x < 22)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 2) - x]);
-                                        }
-                                        else if (x >= 22 && x < 33)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 3) - x]);
-                                        }
-                                        else if (x >= 33 && x < 44)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 4) - x]);
-                                        }
-                                        else if (x >= 44 && x < 55)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 5) - x]);
-                                        }
-                                        else if (x >= 55 && x < 66)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 6) - x]);
-                                        }
-                                        else if (x >= 66 && x < 77)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 7) - x]);
-                                        }
-                                        else if (x >= 77 && x < 88)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 8) - x]);
-                                        }
-                                        else if (x >= 88 && x < 99)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 9) - x]);
-                                        }
-                                        else if (x >= 99 && x < 110)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 10) - x]);
-                                        }
-                                        else if (x >= 110 && x < 121)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 11) - x]);
-                                        }
-                                        else if (x >= 121 && x < 132)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 12) - x]);
-                                        }
-                                        else if (x >= 132 && x < 143)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 13) - x]);
-                                        }
-                                        else if (x >= 143 && x < 154)
-                                        {
-                                            qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 14) - x]);
-                                        }
+                                        qr_list_resized.Add(Funtion.Bot_token.Ani_List[(Funtion.Bot_token.Ani_List.Count - 1) - x % Funtion.Bot_token.Ani_List.Count]);
                                     }
                                 }
                             }

@@ -405,15 +405,7 @@ namespace QrDisplay.Class
                 {
                     if (Path.GetFileName(filename).StartsWith(orderid + "__"))
                     {
-                        string jpg_val = orderid + ".jpg";
-                        string png_val = orderid + ".png";
-                        if (filename.Contains(jpg_val) || filename.Contains(png_val))
-                        {
-                        }
-                        else
-                        {
-                            count = count + 1;
-                        }
+                        count = count + 1;
                     }
                 }
                 string number_image = count.ToString();
@@ -485,15 +477,7 @@ namespace QrDisplay.Class
                 {
                     if (Path.GetFileName(filename).StartsWith(orderid + "__"))
                     {
-                        string jpg_val = orderid + ".jpg";
-                        string png_val = orderid + ".png";
-                        if (filename.Contains(jpg_val) || filename.Contains(png_val))
-                        {
-                        }
-                        else
-                        {
-                            count = count + 1;
-                        }
+                        count = count + 1;
                     }
                 }
                 string number_image = count.ToString();
